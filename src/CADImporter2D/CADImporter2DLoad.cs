@@ -56,13 +56,23 @@ namespace CADImporter2D
             CADImage cadImage = CADImage.CreateImageByExtension(cadPath);
             cadImage.LoadFromFile(cadPath);
 
+            int height = cadImage.AbsWidth > 0 ? Math.Max(1, (int)Math.Round(width * cadImage.AbsHeight / cadImage.AbsWidth)) : width;
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height))
+            {
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(System.Drawing.Color.White);
+                    cadImage.Draw(graphics, new System.Drawing.RectangleF(0, 0, width, height));
+                }
+                bitmap.Save(savePath, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
         }
 
         public static void LoadFile(string fileName)
         {
             lineGameObject = 0;
 
-            sceneGameObject = new GameObject("Scene");
+            sceneGameObject = new GameObject("CAD");
             CADEntityGameObjectList.Clear();
 
             if (fileName != null)

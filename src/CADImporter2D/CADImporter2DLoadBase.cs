@@ -625,7 +625,7 @@ namespace CADImporter2D {
         {
             if (layer != null) {
                 string layerName = layer.Name;    
-                GameObject temp = GameObject.Find("Scene/" + layerName);
+                GameObject temp = GameObject.Find("CAD/" + layerName);
                 if (temp == null) {
                     temp = new GameObject(layerName);
                     temp.transform.SetParent(sceneGameObject.transform);
