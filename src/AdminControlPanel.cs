@@ -6,6 +6,7 @@ using System.Text;                  // Encoding
 using System.Threading.Tasks;
 using System.IO;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 
 public class AdminControlPanel : MonoBehaviour

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
+using Application = UnityEngine.Application;
 
 public class LicenseManager : MonoBehaviour
 {
