@@ -1,0 +1,13 @@
+// The Media scene.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public static partial class Scenes
+    {
+        static void BuildMedia()
+        {
+        }
+    }
+}
