@@ -38,6 +38,7 @@ namespace Example
             Resources.Add("Prefabs/Text", Engine.Asset(() =>
             {
                 var text = new GameObject("Text", typeof(RectTransform), typeof(MeshRenderer), typeof(TextMeshPro));
+                text.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Create("TextMeshPro/Distance Field", "_FaceColor", "_MainTex")) { name = "LiberationSans SDF Material" };
                 return text;
             }));
             Resources.Add("Materials/LineMat", new Material(Shader.Find("Standard")) { name = "LineMat" });

@@ -1,6 +1,5 @@
-// The planning scene's Cad part (see Planning.cs).
+// The planning scene's Cad part (see Planning.cs): ShaderEffects works on the first layer's plane.
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Example
 {
@@ -8,6 +7,7 @@ namespace Example
     {
         static void BuildCad(GameObject manager, Transform canvas)
         {
+            manager.GetComponent<ShaderEffects>().planeDXF = manager.GetComponent<LayerManager>().layers[0].layerPlane;
         }
     }
 }
