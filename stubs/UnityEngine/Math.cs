@@ -77,21 +77,22 @@ namespace UnityEngine
         {
             get
             {
-                // Rotation matrix entries of R = Ry * Rx * Rz
-                float m12 = 2 * (y * z - w * x);
-                float sx = Mathf.Clamp(-m12, -1, 1);
-                float ex = (float)Math.Asin(sx), ey, ez;
-                if (Math.Abs(sx) < 0.99999f)
+                // Rotation matrix entries of R = Ry * Rx * Rz, in double for exact quarter turns
+                double qx = x, qy = y, qz = z, qw = w;
+                double m12 = 2 * (qy * qz - qw * qx), m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz);
+                double cx = Math.Sqrt(m10 * m10 + m11 * m11);
+                double ex = Math.Atan2(-m12, cx), ey, ez;
+                if (cx > 1e-6)
                 {
-                    ey = (float)Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y));
-                    ez = (float)Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z));
+                    ey = Math.Atan2(2 * (qx * qz + qw * qy), 1 - 2 * (qx * qx + qy * qy));
+                    ez = Math.Atan2(m10, m11);
                 }
                 else
                 {
-                    ey = (float)Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z));
+                    ey = Math.Atan2(-2 * (qx * qz - qw * qy), 1 - 2 * (qy * qy + qz * qz));
                     ez = 0;
                 }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+                return new Vector3(Wrap((float)(ex * 180 / Math.PI)), Wrap((float)(ey * 180 / Math.PI)), Wrap((float)(ez * 180 / Math.PI)));
             }
             set { this = Euler(value); }
         }
