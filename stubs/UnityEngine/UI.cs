@@ -207,17 +207,14 @@ namespace UnityEngine.Video
         public VideoSource source { get; set; }
         public bool isLooping { get; set; }
         public bool isPlaying { get; private set; }
-        public bool isPrepared { get; private set; }
         public RenderTexture targetTexture { get; set; }
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitVertically;
 
-        public void Play() { isPlaying = true; isPrepared = true; }
-        public void Stop() { isPlaying = false; isPrepared = false; }
+        public void Play() => isPlaying = true;
+        public void Stop() => isPlaying = false;
         public void Prepare() => System.Threading.SynchronizationContext.Current.Post(_ =>
         {
-            if (!this) return;
-            isPrepared = true;
-            prepareCompleted?.Invoke(this);
+            if (this) prepareCompleted?.Invoke(this);
         }, null);
     }
 }
