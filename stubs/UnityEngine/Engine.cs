@@ -198,7 +198,7 @@ namespace UnityEngine
 
         // ---- frames -------------------------------------------------------------------------
 
-        /// <summary>Runs one frame: posted callbacks, Start, Update, coroutines, Invoke, then
+        /// <summary>Runs one frame: posted callbacks, Start, OnMouseDown, Update, coroutines, Invoke, then
         /// end-of-frame destruction, scene load and quit.</summary>
         public static void RunFrame()
         {
@@ -208,6 +208,8 @@ namespace UnityEngine
             var behaviours = SceneObjects().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
             foreach (var b in behaviours.Where(Live))
                 if (!b.started) { b.started = true; Message(b, "Start"); }
+            if (Input.GetMouseButtonDown(0) && Camera.main is Camera cam && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit))
+                foreach (var b in hit.transform.GetComponents<MonoBehaviour>().Where(Live)) Message(b, "OnMouseDown");
             foreach (var b in behaviours.Where(b => b.started && Live(b))) Message(b, "Update");
             foreach (var c in coroutines.ToList())
             {
