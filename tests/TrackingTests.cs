@@ -19,7 +19,7 @@ public class TrackingTests : SceneTest
         Save("Run1");
         Assert.Equal(Dir + "/", Export.dataPath);
         var png = F.ReadAllBytes(Dir + "/Run1.png");
-        Assert.Equal(3840, png[18] * 256 + png[19]);
+        Assert.Equal(Screen.width * 2, png[18] * 256 + png[19]);
         Assert.Contains("o Obj2", F.ReadAllText(Dir + "/persistent/Run1.obj"));
         var lines = F.ReadAllLines(Dir + "/Run1.json");
         Assert.Equal(2, lines.Length);
