@@ -33,7 +33,7 @@ public class DataFileControl : MonoBehaviour
         spawnedList.tag = "ShownData";
         objMat = new Material(Shader.Find("Standard"));
         // DOT
-        foreach (Export.objData jsonDataObject in jsonData)
+        foreach (Export.objData jsonDataObject in System.Linq.Enumerable.Take(jsonData, i))
         {
             GameObject targetDot = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             // DOT SETTINGS

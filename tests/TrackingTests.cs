@@ -51,7 +51,7 @@ public class TrackingTests : SceneTest
         Show(1, "Run1.json");
         var shown = GameObject.FindGameObjectsWithTag("ShownData").Single();
         var dot = shown.transform.Find("Obj2");
-        Assert.Equal("Run1.json", shown.name);
+        Assert.Equal(("Run1.json", 2), (shown.name, shown.transform.childCount)); // one sphere per saved line
         Assert.Equal("(-4.00, 0.50, -2.00) (2.00, 1.00, 1.00)", dot.position + " " + dot.localScale);
         Assert.Equal(30, dot.eulerAngles.y, 3);
         var row = Find<DataFileControl>("Canvas/DataFile1");
