@@ -98,11 +98,26 @@ namespace UnityEngine
         }
         internal static Mesh Primitive(PrimitiveType type)
         {
+            // A box (corner index x*4 + y*2 + z) for the solids, one quad for Plane and Quad.
             float e = type == PrimitiveType.Plane ? 5f : 0.5f;
+            if (type == PrimitiveType.Plane || type == PrimitiveType.Quad)
+                return new Mesh
+                {
+                    name = type.ToString(),
+                    vertices = type == PrimitiveType.Plane
+                        ? new[] { new Vector3(-e, 0, -e), new Vector3(-e, 0, e), new Vector3(e, 0, -e), new Vector3(e, 0, e) }
+                        : new[] { new Vector3(-e, -e, 0), new Vector3(-e, e, 0), new Vector3(e, -e, 0), new Vector3(e, e, 0) },
+                    triangles = new[] { 0, 1, 2, 2, 1, 3 },
+                };
             var corners = new List<Vector3>();
             foreach (var x in new[] { -e, e }) foreach (var y in new[] { -e, e }) foreach (var z in new[] { -e, e })
-                corners.Add(type == PrimitiveType.Plane ? new Vector3(x, 0, z) : type == PrimitiveType.Quad ? new Vector3(x, y, 0) : new Vector3(x, y, z));
-            return new Mesh { name = type.ToString(), vertices = corners.Distinct().ToArray() };
+                corners.Add(new Vector3(x, y, z));
+            return new Mesh
+            {
+                name = type.ToString(),
+                vertices = corners.ToArray(),
+                triangles = new[] { 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3 },
+            };
         }
     }
 
