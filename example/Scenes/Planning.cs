@@ -20,8 +20,8 @@ namespace Example
             m.AddComponent<ProjectManager>();
             var monitor = m.AddComponent<SystemMonitor>();
             m.AddComponent<InterfaceSettings>();
-            m.AddComponent<RoomConfiguration>();
             m.AddComponent<ApplicationSettings>();
+            m.AddComponent<RoomConfiguration>(); // after the saved settings, so the room's file watcher setting holds
             m.AddComponent<AutoScaler>();
             m.AddComponent<CameraSwitch>();
             m.AddComponent<ToolBarMenu>();
