@@ -128,8 +128,9 @@ namespace Example
                     case "scroll":
                         Input.SetAxis("Mouse ScrollWheel", F(w[1]));
                         break;
-                    case "axis":
-                        Input.SetAxis(w[1], F(Rest(2)));
+                    case "axis": // "Mouse X" holds a space: the value is the last word
+                        var axis = line.Trim();
+                        Input.SetAxis(axis.Substring(5, axis.LastIndexOf(' ') - 5).Trim(), F(axis.Substring(axis.LastIndexOf(' ') + 1)));
                         break;
                     case "overui":
                         EventSystem.current.pointerOverUI = bool.Parse(w[1]);
