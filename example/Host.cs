@@ -34,6 +34,7 @@ namespace Example
             Directory.CreateDirectory(temporaryCachePath);
             Application.version = "1.0.0";
             Display.displays = new[] { new Display(), new Display() }; // operator and projector
+            Screen.SetResolution(1920, 1080, false); // the player's window at start
             Shader.Create("Custom/Layer", "_MainTex", "_Opacity", "_InvertOn", "_ColorizeOn", "_Color");
             Resources.Add("Prefabs/Text", Engine.Asset(() =>
             {
