@@ -173,8 +173,8 @@ public class PlacementTests : SceneTest
     [Fact]
     public void InterfaceTabsBackgroundsAndRuler()
     {
+        System.IO.File.WriteAllText(Path.Combine(StreamingAssets, "Exaplan_config.json"), "{\"roomWidthMeters\":8,\"roomHeightMeters\":6}");
         Load(Scenes.Planning);
-        Find<RoomConfiguration>("Manager").config = new RoomConfiguration.Config { roomWidthMeters = 8, roomHeightMeters = 6 };
         Engine.RunSeconds(1.1f);
         var view = Find<InterfaceSettings>("Manager");
         Near(V(0.8f, 1, 0.6f), view.rulerPlane.transform.localScale);
