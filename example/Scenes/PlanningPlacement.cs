@@ -32,7 +32,8 @@ namespace Example
             scaler.measurement = Ui.Input("Measurement", ui);
             scaler.unitDropdown = Ui.Dropdown("Unit", ui, "m", "in", "ft");
 
-            // Interface view: planes under the layers (only the UI camera shows them), the UI camera
+            // Interface view: background, floor bounds and ruler below the layer planes (a press on a
+            // plan hits the plan), the UI camera looking down, tabs and the rotation toggles
             var view = manager.GetComponent<InterfaceSettings>();
             var background = ViewPlane("Background", -0.03f);
             var grid = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(2, 2) { name = "grid (blank placeholder)" } };
