@@ -34,6 +34,7 @@ namespace Example
             Directory.CreateDirectory(temporaryCachePath);
             Application.version = "1.0.0";
             Display.displays = new[] { new Display(), new Display() }; // operator and projector
+            Screen.SetResolution(1920, 1080, false); // the player's window at start
             Shader.Create("Custom/Layer", "_MainTex", "_Opacity", "_InvertOn", "_ColorizeOn", "_Color");
             Resources.Add("Prefabs/Text", Engine.Asset(() =>
             {
@@ -129,8 +130,9 @@ namespace Example
                     case "scroll":
                         Input.SetAxis("Mouse ScrollWheel", F(w[1]));
                         break;
-                    case "axis":
-                        Input.SetAxis(w[1], F(Rest(2)));
+                    case "axis": // "Mouse X" holds a space: the value is the last word
+                        var axis = line.Trim();
+                        Input.SetAxis(axis.Substring(5, axis.LastIndexOf(' ') - 5).Trim(), F(axis.Substring(axis.LastIndexOf(' ') + 1)));
                         break;
                     case "overui":
                         EventSystem.current.pointerOverUI = bool.Parse(w[1]);
