@@ -138,16 +138,16 @@ public class PlanControl : MonoBehaviour
                     if (isRotate90)
                     {
                         // Arrow keys mapped for 90° rotation
-                        if (Input.GetKey(KeyCode.UpArrow)) MovePlane(Vector3.back);      // Up
-                        if (Input.GetKey(KeyCode.DownArrow)) MovePlane(Vector3.forward); // Down
+                        if (Input.GetKey(KeyCode.UpArrow)) MovePlane(Vector3.forward);   // Up
+                        if (Input.GetKey(KeyCode.DownArrow)) MovePlane(Vector3.back);    // Down
                         if (Input.GetKey(KeyCode.LeftArrow)) MovePlane(Vector3.left);    // Left
                         if (Input.GetKey(KeyCode.RightArrow)) MovePlane(Vector3.right);  // Right
                     }
                     else if (isRotateMinus90)
                     {
                         // Arrow keys mapped for -90° rotation
-                        if (Input.GetKey(KeyCode.UpArrow)) MovePlane(Vector3.forward);   // Up
-                        if (Input.GetKey(KeyCode.DownArrow)) MovePlane(Vector3.back);    // Down
+                        if (Input.GetKey(KeyCode.UpArrow)) MovePlane(Vector3.back);      // Up
+                        if (Input.GetKey(KeyCode.DownArrow)) MovePlane(Vector3.forward); // Down
                         if (Input.GetKey(KeyCode.LeftArrow)) MovePlane(Vector3.right);   // Left
                         if (Input.GetKey(KeyCode.RightArrow)) MovePlane(Vector3.left);   // Right
                     }

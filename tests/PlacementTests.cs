@@ -56,10 +56,12 @@ public class PlacementTests : SceneTest
         Do(R + "View true", B + "Up", B + "Left");
         Assert.True(On("90"));
         Near(V(-0.1f, 0.01f, 0.1f), plane.position);
+        Do(PC + "ToggleKeyboardConrtol", "key UpArrow", "", "key UpArrow up", PC + "ToggleKeyboardConrtol"); // the Up key goes with the Up button
+        Near(V(-0.1f, 0.01f, 0.2f), plane.position);
         Do(R + "Minus90 true", B + "Up", B + "Up", B + "Left");
-        Near(V(0, 0.01f, -0.1f), plane.position);
+        Near(V(0, 0.01f, 0), plane.position);
         Do(R + "Minus90 false", B + "Up", B + "Right", PC + "ToggleKeyboardConrtol", "key UpArrow", "", "");
-        Near(V(0, 0.01f, -0.1f), plane.position);
+        Near(V(0, 0.01f, 0), plane.position);
     }
 
     [Fact]
