@@ -7,11 +7,8 @@ using UnityEngine;
 
 namespace Paroxe.PdfRenderer
 {
-    public class PDFPage
-    {
-        public PDFDocument Document { get; internal set; }
-        public int PageIndex { get; internal set; }
-    }
+    /// <summary>A page handle: the stand-in renders no content.</summary>
+    public class PDFPage { }
 
     public class PDFDocument
     {
@@ -42,7 +39,7 @@ namespace Paroxe.PdfRenderer
         public PDFPage GetPage(int index)
         {
             if (index < 0 || index >= sizes.Length) throw new ArgumentOutOfRangeException(nameof(index));
-            return new PDFPage { Document = this, PageIndex = index };
+            return new PDFPage();
         }
     }
 

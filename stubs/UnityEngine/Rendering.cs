@@ -79,7 +79,6 @@ namespace UnityEngine
         public MeshTopology topology { get; private set; } = MeshTopology.Triangles;
         public Rendering.IndexFormat indexFormat { get; set; }
         public int[] triangles { get => indices; set { indices = value; topology = MeshTopology.Triangles; } }
-        public int[] GetIndices(int submesh) => indices;
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetIndices(int[] idx, MeshTopology t, int submesh, bool calculateBounds = true) { indices = idx; topology = t; }
         public void SetIndices(List<int> idx, MeshTopology t, int submesh, bool calculateBounds = true) => SetIndices(idx.ToArray(), t, submesh);
@@ -243,7 +242,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Transform transform { get; internal set; }
-        public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
     }
@@ -263,7 +261,7 @@ namespace UnityEngine
                 if (Slab(ray, min, max, out float d) && d <= maxDistance && (!found || d < hit.distance))
                 {
                     found = true;
-                    hit = new RaycastHit { transform = c.transform, collider = c, point = ray.GetPoint(d), distance = d };
+                    hit = new RaycastHit { transform = c.transform, point = ray.GetPoint(d), distance = d };
                 }
             }
             return found;

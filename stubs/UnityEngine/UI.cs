@@ -72,17 +72,15 @@ namespace UnityEngine.UI
     public struct ColorBlock
     {
         public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
         public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
-        public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, selectedColor = Color.white, disabledColor = Color.gray };
+        public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, pressedColor = Color.white, selectedColor = Color.white };
         public Image image => GetComponent<Image>();
     }
 
