@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using CADImporter2D;
 using Example;
-using StbImageWriteSharp;
 using TMPro;
 using UglyToad.PdfPig;
 using UnityEngine;
@@ -149,9 +148,7 @@ public class CadTests : SceneTest
     public void OpenImageButtonPutsThePngIntoTheRawImage()
     {
         Load(Scenes.CadExample);
-        var png = new MemoryStream();
-        new ImageWriter().WritePng(new byte[3 * 2 * 4], 3, 2, ColorComponents.RedGreenBlueAlpha, png);
-        Answer("", File("a.png", png.ToArray()));
+        Answer("", Png("a.png", 3, 2));
         Host.Execute("click Canvas/OpenImage");
         Engine.RunFrames(2);
         Assert.Null(Find<RawImage>("Canvas/Output").texture);

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Example;
-using StbImageWriteSharp;
 using UglyToad.PdfPig.Writer;
 using UnityEngine;
 using UnityEngine.UI;
@@ -18,13 +17,6 @@ public class LayerTests : SceneTest
     Texture Tex(int i) => Mat(i).mainTexture;
     Color Eye(int i) => Layers.layers[i].visibilityButton.colors.normalColor;
     static void Click(string row, string button) => Host.Execute($"click Canvas/Layers/{row}/{button}");
-
-    string Png(string name, int w, int h)
-    {
-        var s = new MemoryStream();
-        new ImageWriter().WritePng(new byte[w * h * 3], w, h, ColorComponents.RedGreenBlue, s);
-        return File(name, s.ToArray());
-    }
 
     [Fact]
     public void ImageBecomesTheLayerPlane()

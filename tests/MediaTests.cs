@@ -1,7 +1,6 @@
 // Jobs 28 to 30: the media manager, the playlist and the floor text of the Media scene.
 using System.IO;
 using Example;
-using StbImageWriteSharp;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,13 +10,6 @@ using Xunit;
 public class MediaTests : SceneTest
 {
     static void Call(string call) => Host.Execute("call Manager " + call);
-
-    string Png(string name, int w, int h)
-    {
-        var bytes = new MemoryStream();
-        new ImageWriter().WritePng(new byte[w * h * 4], w, h, ColorComponents.RedGreenBlueAlpha, bytes);
-        return File(name, bytes.ToArray());
-    }
 
     [Fact]
     public void MediaManagerImportsPlaysStopsAndReloadsPictureAndVideo()

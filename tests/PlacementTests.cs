@@ -1,7 +1,6 @@
 // Jobs 14 to 16, 19, 21, 27: placing the plan, auto scaler, interface view, cameras.
 using System.IO;
 using Example;
-using StbImageWriteSharp;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,15 +13,9 @@ public class PlacementTests : SceneTest
     Transform Plan()
     {
         Load(Scenes.Planning);
-        Answer(Png());
+        Answer(Png("plan.png", 40, 20));
         Do("click Canvas/Layers/Layer0/Import");
         return Find("LayerPlanes/LayerPlane0").transform;
-    }
-    string Png()
-    {
-        var s = new MemoryStream();
-        new ImageWriter().WritePng(new byte[40 * 20 * 3], 40, 20, ColorComponents.RedGreenBlue, s);
-        return File("plan.png", s.ToArray());
     }
     // Runs the input lines; "" runs a frame.
     static void Do(params string[] lines) { foreach (var l in lines) if (l == "") Engine.RunFrame(); else Host.Execute(l); }
@@ -195,7 +188,7 @@ public class PlacementTests : SceneTest
         Assert.True(m.mainTexture == null && m.color == Color.black);
         Do(IS + "ShowGrid");
         Assert.Same(grid, m.mainTexture);
-        Answer(Png());
+        Answer(Png("plan.png", 40, 20));
         Do(IS + "ShowWelcome");
         var welcome = m.mainTexture;
         Assert.Equal(40, welcome.width);

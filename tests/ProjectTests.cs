@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Example;
-using StbImageWriteSharp;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -20,13 +19,6 @@ public class ProjectTests : SceneTest
     static string Text(string path) => Find<Text>("Canvas/" + path).text;
     static void Do(params string[] lines) { foreach (var l in lines) Host.Execute(l); }
 
-    string Png(string name, int w)
-    {
-        var png = new MemoryStream();
-        new ImageWriter().WritePng(new byte[w * 2], w, 2, ColorComponents.Grey, png);
-        return File(name, png.ToArray());
-    }
-
     string Write(string name, string text) => File(name, System.Text.Encoding.UTF8.GetBytes(text));
     void Planning() => Load(Scenes.Planning);
     void Shipped() => F.Copy(Repo + "/src/StreamingAssets/Exaplan_config.json", StreamingAssets + "/Exaplan_config.json");
@@ -34,7 +26,7 @@ public class ProjectTests : SceneTest
     [Fact]
     public void SavedProjectReloadsIntoTheSameLayers()
     {
-        string a = Png("a.png", 4), b = Png("b.png", 2), project = Dir + "/plan.json";
+        string a = Png("a.png", 4, 2), b = Png("b.png", 2, 2), project = Dir + "/plan.json";
         Planning();
         Answer(a, b, project);
         Do($"click {L}0/Import", $"click {L}1/Import", $"set {L}0/Opacity 0.5", $"click {L}0/Invert", $"click {L}1/Red");
@@ -69,7 +61,7 @@ public class ProjectTests : SceneTest
     [Fact]
     public void DemoGalleryFillsEditsSavesAndLoadsASlot()
     {
-        string thumb = Png("t.png", 3), one = Write("one.json", "{}"), two = Write("two.json", "{}"), list = StreamingAssets + "/Exaplan_DemoProjects.json";
+        string thumb = Png("t.png", 3, 2), one = Write("one.json", "{}"), two = Write("two.json", "{}"), list = StreamingAssets + "/Exaplan_DemoProjects.json";
         // Cached at type load; each test has its own.
         typeof(ProjectManager).GetField("demoConfigPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, list);
         string E(string p, string t = "") => $"{{\"projectPath\":\"{p}\",\"thumbnailPath\":\"{t}\"}},";

@@ -45,6 +45,14 @@ public abstract class SceneTest : IDisposable
         return path;
     }
 
+    /// <summary>A blank w x h PNG in the test's folder.</summary>
+    protected string Png(string name, int w, int h)
+    {
+        var png = new MemoryStream();
+        new StbImageWriteSharp.ImageWriter().WritePng(new byte[w * h * 4], w, h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
+        return File(name, png.ToArray());
+    }
+
     public void Dispose()
     {
         Engine.Reset();
