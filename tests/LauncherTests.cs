@@ -11,6 +11,7 @@ public class LauncherTests : SceneTest
     [Fact]
     public void LicenceMissingOrForeignIsRefusedAndTheAppQuits()
     {
+        System.Environment.SetEnvironmentVariable("DISPLAY", null); // no display: the box can't open, the error is logged
         Load(Scenes.Launcher);
         Assert.True(Engine.QuitRequested);
         Assert.Contains("[LicenseCheck] MessageBox failed", Log.ToString());
