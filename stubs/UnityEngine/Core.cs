@@ -46,7 +46,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         internal List<Component> components = new List<Component>();
-        internal bool inScene, isAsset;
+        internal bool inScene;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }

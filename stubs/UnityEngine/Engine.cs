@@ -32,7 +32,7 @@ namespace UnityEngine
         internal static void Register(GameObject g)
         {
             objects.Add(g);
-            g.inScene = loading == 0 || !building;
+            g.inScene = !building;
         }
         static bool building;
 
@@ -49,11 +49,7 @@ namespace UnityEngine
             bool wasBuilding = building;
             loading++; building = true;
             try { return build(); }
-            finally
-            {
-                loading--; building = wasBuilding;
-                foreach (var g in objects.Where(o => !o.inScene)) g.isAsset = true;
-            }
+            finally { loading--; building = wasBuilding; }
         }
 
         internal static void Awake(Component c)
