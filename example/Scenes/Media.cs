@@ -20,15 +20,8 @@ namespace Example
             var player = m.AddComponent<MediaPlayer>();
             var text = m.AddComponent<MediaText>();
 
-            monitor.timeText = Ui.Text("Clock", canvas);
-            monitor.consoleLogUI = Ui.Text("Console", canvas);
-            monitor.appVersionText = Ui.Text("Version", canvas);
-            monitor.loadingBoxRef = Ui.Panel("LoadingBox", canvas, false);
-
-            var projection = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            projection.transform.position = new Vector3(0, 10, 0);
-            projection.transform.rotation = Quaternion.Euler(90, 0, 90);
-            room.projectionCamera = projection.GetComponent<Camera>();
+            MonitorUi(monitor, canvas);
+            room.projectionCamera = ProjectionCamera();
 
             // The media plane: a 12 m x 6 m room until the room configuration sizes it.
             var plane = GameObject.CreatePrimitive(PrimitiveType.Plane);

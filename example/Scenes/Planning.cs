@@ -40,15 +40,8 @@ namespace Example
             palette.TabActive = new Color32(90, 90, 90, 255);
             palette.TabInactive = new Color32(50, 50, 50, 255);
 
-            var projection = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            projection.transform.position = new Vector3(0, 10, 0);
-            projection.transform.rotation = Quaternion.Euler(90, 0, 90);
-            layers.projectionCamera = projection.GetComponent<Camera>();
-
-            monitor.timeText = Ui.Text("Clock", canvas);
-            monitor.consoleLogUI = Ui.Text("Console", canvas);
-            monitor.appVersionText = Ui.Text("Version", canvas);
-            monitor.loadingBoxRef = Ui.Panel("LoadingBox", canvas, false);
+            layers.projectionCamera = ProjectionCamera();
+            MonitorUi(monitor, canvas);
 
             // Layer rows and their planes
             var layerPanel = Ui.Panel("Layers", canvas).transform;

@@ -25,6 +25,24 @@ namespace Example
             Engine.Scenes[CadExample] = BuildCadExample;
         }
 
+        /// <summary>The room's projection camera: "Main Camera", looking down on the floor.</summary>
+        static Camera ProjectionCamera()
+        {
+            var projection = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            projection.transform.position = new Vector3(0, 10, 0);
+            projection.transform.rotation = Quaternion.Euler(90, 0, 90);
+            return projection.GetComponent<Camera>();
+        }
+
+        /// <summary>SystemMonitor's clock, console, version and loading box.</summary>
+        static void MonitorUi(SystemMonitor monitor, Transform canvas)
+        {
+            monitor.timeText = Ui.Text("Clock", canvas);
+            monitor.consoleLogUI = Ui.Text("Console", canvas);
+            monitor.appVersionText = Ui.Text("Version", canvas);
+            monitor.loadingBoxRef = Ui.Panel("LoadingBox", canvas, false);
+        }
+
         static void BuildLauncher()
         {
             var canvas = Ui.Canvas();
