@@ -58,17 +58,20 @@ namespace Example
                 lines.CompleteAdding();
             }) { IsBackground = true }.Start();
             Console.SetIn(new QueueReader(lines)); // a file dialog takes the next line
+            bool started = false; // input waits until the loaded scene has run a frame (its Start)
+            foreach (var scene in Engine.Scenes.ToList()) Engine.Scenes[scene.Key] = () => { scene.Value(); started = false; };
             var clock = Stopwatch.StartNew();
             double waitUntil = 0;
             long frame = 0;
             while (!Engine.QuitRequested)
             {
-                while (Time.timeAsDouble >= waitUntil && lines.TryTake(out var line))
+                while (started && Time.timeAsDouble >= waitUntil && lines.TryTake(out var line))
                 {
                     float wait = Execute(line);
                     if (wait > 0) waitUntil = Time.timeAsDouble + wait;
                 }
                 if (lines.IsCompleted && Time.timeAsDouble >= waitUntil) Application.Quit();
+                started = true;
                 Engine.RunFrame();
                 int ahead = (int)(++frame * Engine.FrameTime * 1000 - clock.ElapsedMilliseconds);
                 if (ahead > 0) Thread.Sleep(ahead);
@@ -94,13 +97,14 @@ namespace Example
             var w = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0 || w[0].StartsWith("#")) return 0;
             string Rest(int i) => w.Length > i ? w[i] : "";
+            string ObjectPath() => string.Join(" ", w.Skip(1)); // an object's path may hold spaces
             float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
             try
             {
                 switch (w[0])
                 {
                     case "click":
-                        var button = Find(Rest(1)).GetComponent<Button>();
+                        var button = Find(ObjectPath()).GetComponent<Button>();
                         if (button.interactable) button.onClick.Invoke();
                         break;
                     case "type":
@@ -140,7 +144,7 @@ namespace Example
                     case "wait":
                         return F(w[1]);
                     case "show":
-                        Console.WriteLine(Describe(Find(w.Length > 2 ? w[1] + " " + w[2] : w[1])));
+                        Console.WriteLine(Describe(Find(ObjectPath())));
                         break;
                     case "quit":
                         Application.Quit();
@@ -162,7 +166,7 @@ namespace Example
             var args = parts.Skip(2).ToArray();
             var method = component.GetType().GetMethods().First(m => m.Name == parts[1] && m.GetParameters().Length == args.Length);
             var values = method.GetParameters().Select((p, i) =>
-                p.ParameterType == typeof(InputField) ? Find(args[i]).GetComponent<InputField>() :
+                typeof(Component).IsAssignableFrom(p.ParameterType) ? Find(args[i]).GetComponent(p.ParameterType) :
                 p.ParameterType == typeof(GameObject) ? (object)Find(args[i]) :
                 Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
             method.Invoke(component, values);

@@ -58,7 +58,7 @@ public class AdminTests : SceneTest
         string power = "{'type':'PJLink','command':'POWR 1'}";
         Config("{'projectors':['127.0.0.1'],'pjlinkPort':" + port + ",'defaultButtons':[" + power + "],'customButtons':[" +
             "{'label':'Play','color':'red'," + play.Substring(1) + "," +
-            "{'label':'Both','color':'Blue','type':'macro','commands':[" + play + "," + power + "]}," +
+            "{'label':'Both on','color':'Blue','type':'macro','commands':[" + play + "," + power + "]}," +
             "{'label':'Write','type':'System','command':'echo done > " + output + "'},{'label':'Job','type':'batch','path':'" + script + "'}]}");
         Environment.SetEnvironmentVariable("PATH", Path.Combine(Repo, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
         Load(Scenes.Planning);
@@ -66,15 +66,15 @@ public class AdminTests : SceneTest
         var palette = Find<ColorPalette>("Manager");
         Assert.Equal("Play", Find<Text>(Panel + "Play/Text").text);
         Assert.Equal(palette.VRed, Find<Text>(Panel + "Play/Text").color);
-        Assert.Equal(palette.VBlue, Find<Outline>(Panel + "Both").effectColor);
+        Assert.Equal(palette.VBlue, Find<Outline>(Panel + "Both on").effectColor);
         Assert.Equal(Color.white, Find<Text>(Panel + "Write/Text").color);
         Assert.False(Find<AdminControlPanel>("Manager").templateCustomBtn.activeSelf);
 
-        foreach (var b in new[] { "Play", "Default0", "Both" })
+        foreach (var b in new[] { "Play", "Default0", "Both on" })
         {
             int before = got.Count;
             Host.Execute("click " + Panel + b);
-            RunUntil(() => { lock (got) return got.Count >= before + (b == "Both" ? 2 : 1); });
+            RunUntil(() => { lock (got) return got.Count >= before + (b == "Both on" ? 2 : 1); });
         }
         listener.Stop();
         lock (got) Assert.Equal(new[] { "play\r\n", "%1POWR 1\r\n\r", "play\r\n", "%1POWR 1\r\n\r" }, got);

@@ -180,7 +180,7 @@ public class LayerTests : SceneTest
     {
         Load(Scenes.Planning);
         var group = new GameObject("Group").transform;
-        Layers.ParentAllLayerPlanes(group);
+        Host.Execute("call Manager LayerManager ParentAllLayerPlanes Group");
         Assert.All(Layers.layers, l => Assert.Same(group, l.layerPlane.transform.parent));
         Layers.UnparentAllLayerPlanes();
         Assert.All(Layers.layers, l => Assert.Null(l.layerPlane.transform.parent));
