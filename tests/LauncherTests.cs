@@ -33,8 +33,7 @@ public class LauncherTests : SceneTest
     public void ModeDropdownLoadsTheScene(int mode, string scene)
     {
         Load(Scenes.Launcher);
-        Find<Dropdown>("Canvas/ModeDropdown").value = mode == 0 ? 1 : 0;
-        Find<Dropdown>("Canvas/ModeDropdown").value = mode;
+        Host.Execute($"set Canvas/ModeDropdown {mode}");
         Engine.RunFrame();
         Assert.Equal(scene, Engine.ActiveScene);
     }

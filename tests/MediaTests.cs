@@ -64,8 +64,9 @@ public class MediaTests : SceneTest
     public void RoomConfigSizesThePlaneAndPlaysTheStartupAnimation()
     {
         System.IO.File.WriteAllText(Path.Combine(StreamingAssets, "Exaplan_config.json"),
-            "{\"projectionDisplay\":1,\"roomWidthMeters\":8,\"roomHeightMeters\":4,\"roomWidthPixels\":800,\"roomHeightPixels\":400,\"enableStartupAnimation\":true}");
+            "{\"projectionDisplay\":1,\"viosoWarpBlend\":true,\"roomWidthMeters\":8,\"roomHeightMeters\":4,\"roomWidthPixels\":800,\"roomHeightPixels\":400,\"enableStartupAnimation\":true}");
         Load(Scenes.Media);
+        Assert.Contains("VIOSO Camera script added!", Log.ToString());
         var media = Find<MediaManager>("Manager");
         Assert.True(new Vector3(0.8f, 1, 0.4f) == media.targetRenderer.transform.localScale);
         Assert.True(new Vector2(8, 4) == Find<RectTransform>("FloorText").sizeDelta);

@@ -1,5 +1,6 @@
-// The Media scene: the "Manager" object with the media components, the projection camera, the
-// media plane (pictures and videos fade in on it), the playlist's floor and rows, the floor text.
+// The Media scene: the "Manager" object with the media components, the projection camera and the
+// warp-and-blend canvas, the media plane (pictures and videos fade in on it), the playlist's floor
+// and rows, the floor text.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,6 +23,7 @@ namespace Example
 
             MonitorUi(monitor, canvas);
             room.projectionCamera = ProjectionCamera();
+            WarpBlendCanvas(room);
 
             // The media plane: a 12 m x 6 m room until the room configuration sizes it.
             var plane = GameObject.CreatePrimitive(PrimitiveType.Plane);

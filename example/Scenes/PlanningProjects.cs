@@ -43,10 +43,7 @@ namespace Example
             var room = manager.GetComponent<RoomConfiguration>();
             room.projectionCamera = manager.GetComponent<LayerManager>().projectionCamera;
             room.uiCamera = manager.GetComponent<InterfaceSettings>().uiCamera;
-            var vioso = Ui.Canvas("VIOSO Canvas");
-            room.viosoCanvas = vioso.GetComponent<Canvas>();
-            room.renderTextureUI = Ui.Add<RawImage>("RT Screen", vioso).gameObject;
-            vioso.gameObject.SetActive(false);
+            WarpBlendCanvas(room);
 
             var toolbar = manager.GetComponent<ToolBarMenu>();
             toolbar.aboutUI = Ui.Panel("AboutUI", canvas, false);

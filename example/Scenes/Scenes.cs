@@ -34,6 +34,15 @@ namespace Example
             return projection.GetComponent<Camera>();
         }
 
+        /// <summary>RoomConfiguration's warp-and-blend canvas ("VIOSO Canvas", off) and its "RT Screen".</summary>
+        static void WarpBlendCanvas(RoomConfiguration room)
+        {
+            var vioso = Ui.Canvas("VIOSO Canvas");
+            room.viosoCanvas = vioso.GetComponent<Canvas>();
+            room.renderTextureUI = Ui.Add<RawImage>("RT Screen", vioso).gameObject;
+            vioso.gameObject.SetActive(false);
+        }
+
         /// <summary>SystemMonitor's clock, console, version and loading box.</summary>
         static void MonitorUi(SystemMonitor monitor, Transform canvas)
         {
@@ -47,7 +56,8 @@ namespace Example
         {
             var canvas = Ui.Canvas();
             var launcher = new GameObject("Launcher");
-            var dropdown = Ui.Dropdown("ModeDropdown", canvas, "Planning", "Media");
+            var dropdown = Ui.Dropdown("ModeDropdown", canvas, "Planning", "Media", "Choose a mode");
+            dropdown.value = 2; // no mode: choosing either one is a change
             launcher.AddComponent<ModeSelection>().modeDropdown = dropdown;
             launcher.AddComponent<LicenseManager>();
         }
