@@ -141,7 +141,7 @@ public class TrackingTests : SceneTest
         Assert.Equal("Exit", Field("ModelEdit/ModelName"));
         Host.Execute("type Canvas/ModelEdit/ModelName Way out");
         Assert.Equal("Way out", text.GetComponent<TextMeshPro>().text);
-        Find<Text>("Canvas/ModelEdit/TrackerID").text = "1";
+        Host.Execute("type Canvas/ModelEdit/TrackerID 1");
         Host.Execute("call ModelSelect SelectModel BindToTrackerButton");
         Assert.Equal("Obj1 (0.00, 0.50, -2.00) Unbind", text.transform.parent.name + " " + text.transform.position + " " + Find<Text>("Canvas/ModelEdit/Bind/Text").text);
         Host.Execute("call ModelSelect SelectModel BindToTrackerButton");
@@ -194,7 +194,7 @@ public class TrackingTests : SceneTest
 
     void Show(int row, string file)
     {
-        Find<Text>($"Canvas/DataFile{row}/LoadFileName").text = file;
+        Host.Execute($"type Canvas/DataFile{row} {file}");
         Host.Execute($"call Canvas/DataFile{row} DataFileControl showData");
     }
 

@@ -49,7 +49,7 @@ namespace Example
             {
                 var row = Ui.Panel("DataFile" + i, canvas).AddComponent<DataFileControl>();
                 row.GetComponent<Image>().color = new Color32(48, 48, 48, 255);
-                Ui.Text("LoadFileName", row.transform);
+                row.gameObject.AddComponent<InputField>().textComponent = Ui.Text("LoadFileName", row.transform); // the file's name is typed on the row
                 row.ShowButton = Ui.Button("Show", row.transform);
                 row.DeleteButton = Ui.Button("Delete", row.transform);
                 row.ColorButton = Ui.Button("Color", row.transform);
@@ -75,7 +75,8 @@ namespace Example
             select.inputY = Ui.Input("PosY", box);
             select.inputZ = Ui.Input("PosZ", box);
             select.trackerStatusImage = Ui.Add<Image>("TrackerStatus", box);
-            select.trackerTextID = Ui.Text("TrackerID", box);
+            var trackerId = Ui.Input("TrackerID", box);
+            select.trackerTextID = trackerId.textComponent = Ui.Text("Text", trackerId.transform);
             select.bindButtonText = Ui.Text("Text", Ui.Button("Bind", box).transform, "Bind");
 
             // The tracker: origin and position QR code

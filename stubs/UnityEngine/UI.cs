@@ -94,7 +94,18 @@ namespace UnityEngine.UI
     {
         public class SubmitEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit { get; private set; } = new SubmitEvent();
-        public string text { get; set; } = "";
+        /// <summary>The label that shows the field's text.</summary>
+        public Text textComponent { get; set; }
+        string current = "";
+        public string text
+        {
+            get => current;
+            set
+            {
+                current = value ?? "";
+                if (textComponent) textComponent.text = current;
+            }
+        }
     }
 
     public class Slider : Selectable
