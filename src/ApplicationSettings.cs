@@ -47,12 +47,10 @@ public class ApplicationSettings : MonoBehaviour
         if (importQualitySlider != null)
         {
             // Load saved value or use default
-            int savedQuality = PlayerPrefs.GetInt("ImportQuality");
+            int savedQuality = PlayerPrefs.GetInt("ImportQuality", layerManager.maxSize);
 
             // Set initial value
             importQualitySlider.value = savedQuality;
-            // Without a saved key GetInt returns 0, so on a first run the slider and maxSize both
-            // start at 0.
             layerManager.maxSize = savedQuality;
         }
 

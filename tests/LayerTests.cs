@@ -49,8 +49,9 @@ public class LayerTests : SceneTest
     [Fact]
     public void PdfPageIsRenderedAndPicked()
     {
-        Load(Scenes.Planning);
-        Find<ApplicationSettings>("Manager").OnImportQualityChanged(100);
+        Load(Scenes.Planning, 0); // a first run: no saved ImportQuality
+        Layers.maxSize = 100; // the inspector value, before the first frame
+        Engine.RunFrames(1);
         var pdf = new PdfDocumentBuilder();
         pdf.AddPage(595, 842);
         pdf.AddPage(842, 595);
