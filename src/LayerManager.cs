@@ -179,8 +179,8 @@ public class LayerManager : MonoBehaviour
         }
 
         PDFRenderer pdfRenderer = new PDFRenderer();
-        int imageWidth = pdfDoc.GetPageWidth(0);
-        int imageHeight = pdfDoc.GetPageHeight(0);
+        int imageWidth = pdfDoc.GetPageWidth(pdfPageIndex);
+        int imageHeight = pdfDoc.GetPageHeight(pdfPageIndex);
 
         // Keep aspect ratio Uniform-To-Fill with max edge of: maxSize
         float ratio = (float)imageWidth / imageHeight;
