@@ -196,6 +196,7 @@ public class ProjectManager : MonoBehaviour
             layer.LayerIndex = item.LayerIndex;
             layer.filePath = item.filePath;
             layer.layerType = item.layerType;
+            layer.pdfPageIndex = item.pdfPageIndex;
             // Reload the file; pass true for doJson to update properties.
             if (layer.filePath != "")
             {
