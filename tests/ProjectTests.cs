@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Example;
+using UglyToad.PdfPig.Writer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -26,10 +27,15 @@ public class ProjectTests : SceneTest
     [Fact]
     public void SavedProjectReloadsIntoTheSameLayers()
     {
-        string a = Png("a.png", 4, 2), b = Png("b.png", 2, 2), project = Dir + "/plan.json";
+        var pdf = new PdfDocumentBuilder(); // layer 1: a PDF saved on page 2, of another size than page 1
+        pdf.AddPage(1200, 600);
+        pdf.AddPage(600, 1200);
+        string a = Png("a.png", 4, 2), b = File("b.pdf", pdf.Build()), project = Dir + "/plan.json";
         Planning();
         Answer(a, b, project);
-        Do($"click {L}0/Import", $"click {L}1/Import", $"set {L}0/Opacity 0.5", $"click {L}0/Invert", $"click {L}1/Red");
+        Do($"set {S}ImportQuality 100", $"click {L}0/Import", $"click {L}1/Import", $"set {L}0/Opacity 0.5", $"click {L}0/Invert");
+        Engine.RunFrames(2);
+        Do($"click {L}1/Red", $"set {L}1/Opacity 0.8", "type Canvas/PdfPageUI/PageInput 2");
         var plane = Layer(0).layerPlane.transform;
         plane.position = new Vector3(1, 0, 2);
         plane.eulerAngles = new Vector3(0, 30, 0);
@@ -40,6 +46,9 @@ public class ProjectTests : SceneTest
         Planning();
         Answer(project);
         P.LoadProject();
+        Engine.RunFrames(2);
+        var page = Layer(1).layerPlane.GetComponent<Renderer>().material.mainTexture;
+        Assert.Equal((50, 100, "2"), (page.width, page.height, Find<InputField>("Canvas/PdfPageUI/PageInput").text));
         plane = Layer(0).layerPlane.transform;
         var material = plane.GetComponent<Renderer>().material;
         Assert.True(plane.position == new Vector3(1, 0, 2) && plane.eulerAngles == new Vector3(0, 30, 0) && plane.localScale == scale);
