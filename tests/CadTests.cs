@@ -2,6 +2,7 @@
 // the CAD importer's calls and example scene, a PNG opened into a RawImage. The DXF is made here.
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using CADImporter2D;
@@ -124,6 +125,10 @@ public class CadTests : SceneTest
         CADImporter2DLoad.SaveAsDXF(dxf, copy);
         Object.DestroyImmediate(root);
         Assert.Equal(Objects, Names(TaskLoad(copy)));
+        ExceptionDispatchInfo error = null;
+        CADImporter2DLoad.TaskLoadFile(File("bad.dxf", Encoding.ASCII.GetBytes("not a drawing\n")), (g, e) => error = e);
+        for (int i = 0; error == null && i < 500; i++) { Thread.Sleep(5); Engine.RunFrame(); }
+        Assert.IsType<InvalidDataException>(error?.SourceException);
     }
 
     [Fact]

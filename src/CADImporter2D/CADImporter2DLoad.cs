@@ -128,7 +128,13 @@ namespace CADImporter2D
             {
                 MainContext.Post(x =>
                 {
-                    LoadFile(cadPath);
+                    try { LoadFile(cadPath); }
+                    catch (Exception e)
+                    {
+                        if (callback == null) throw;
+                        callback(null, ExceptionDispatchInfo.Capture(e));
+                        return;
+                    }
 
                     if (callback != null)
                         callback(sceneGameObject, null);
