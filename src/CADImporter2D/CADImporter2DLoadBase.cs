@@ -789,6 +789,10 @@ namespace CADImporter2D {
             float startAngle, float endAngle)
         {
             List<Vector3> verts = new List<Vector3>();
+            if (endAngle < startAngle)
+            {
+                endAngle += 360;
+            }
             for (float theta = startAngle; theta <= endAngle; theta += 1)
             {
                 float angle = theta * 3.1415927f / 180f;
