@@ -38,6 +38,7 @@ namespace CADImporter2D
                 export.Settings.PageHeight = cadImage.AbsHeight;
                 export.SaveToFile(savePath);
             }
+            cadImage.Dispose();
         }
 
         public static void SaveAsDXF(string cadPath, string savePath)
@@ -49,6 +50,8 @@ namespace CADImporter2D
                 Version = DWGVersion.AC1015,
             };
             export.SaveToFile(savePath);
+            export.Dispose();
+            cadImage.Dispose();
         }
 
         public static void SaveToBmp(string cadPath, string savePath, int width = 4096)
@@ -66,6 +69,7 @@ namespace CADImporter2D
                 }
                 bitmap.Save(savePath, System.Drawing.Imaging.ImageFormat.Bmp);
             }
+            cadImage.Dispose();
         }
 
         public static void LoadFile(string fileName)

@@ -68,4 +68,8 @@ public class CADtoDXF
         w.W(0, "EOF");
         File.WriteAllText(path, w.ToString(), new UTF8Encoding(false));
     }
+
+    public void Dispose()
+    {
+    }
 }
