@@ -45,6 +45,7 @@ public class CanvasSampleOpenFileImage : MonoBehaviour, IPointerDownHandler
         var loader = new WWW(url);
         yield return loader;
         output.texture = loader.texture;
+        loader.Dispose();
     }
 
 	

@@ -186,6 +186,7 @@ namespace UnityEngine
             tex.LoadImage(File.ReadAllBytes(new Uri(url).LocalPath));
             texture = tex;
         }
+        public void Dispose() { }
     }
 }
 
