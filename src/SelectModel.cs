@@ -100,7 +100,7 @@ public class SelectModel : MonoBehaviour
 
             // Binding state is read from the hierarchy: a parent tagged Marker means the part
             // already follows a tracker.
-            if (selectedObject.transform.parent.CompareTag("Marker"))
+            if (selectedObject.transform.parent != null && selectedObject.transform.parent.CompareTag("Marker"))
             {
                 trackerStatusImage.color = Color.cyan;
                 bindButtonText.text = "Unbind";

@@ -130,6 +130,11 @@ public class TrackingTests : SceneTest
         Host.Execute("call ModelSelect SelectModel PlusEditModelButton Canvas/ModelEdit/PosY");
         Host.Execute("call ModelSelect SelectModel MinusEditModelButton Canvas/ModelEdit/PosZ");
         Assert.Equal("(1.50, 0.51, 1.99)", wall.transform.position.ToString());
+        var root = GameObject.CreatePrimitive(PrimitiveType.Cube); // a part at the scene root
+        root.transform.position = new Vector3(2, 0.5f, 0);
+        Click(root);
+        Host.Execute("type Canvas/ModelEdit/PosX 3");
+        Assert.Equal("(3.00, 0.50, 0.00) Bind", root.transform.position + " " + Find<Text>("Canvas/ModelEdit/Bind/Text").text);
     }
 
     [Fact]
