@@ -215,6 +215,7 @@ public class SelectModel : MonoBehaviour
     public void DeleteModelElementButton()
     {
         Destroy(selectedObject.gameObject);
+        DeselectObject();
         ModelEditUiBox.SetActive(false);
     }
 

@@ -157,11 +157,14 @@ public class TrackingTests : SceneTest
         Click(new Vector3(2, 0, 0));
         Assert.Null(Find("Canvas/ModelEdit"));
         Assert.Equal(Color.white, text.GetComponent<Renderer>().sharedMaterial.color);
-        Click(Find("Model/Wall"));
+        Click(text);
         Host.Execute("call ModelSelect SelectModel DeleteModelElementButton");
         Engine.RunFrame();
-        Assert.Null(Find("Model/Wall"));
+        Assert.Null(Find("Model/Text"));
         Assert.Null(Find("Canvas/ModelEdit"));
+        Click(Find("Model/Wall"));
+        Host.Execute("type Canvas/ModelEdit/ModelName Door");
+        Assert.DoesNotContain("input failed", Log.ToString());
     }
 
     [Fact]
