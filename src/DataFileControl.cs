@@ -23,7 +23,7 @@ public class DataFileControl : MonoBehaviour
         filename = transform.Find("LoadFileName").GetComponent<Text>().text;
         // Read JSON
         int i = 0;
-        foreach (string line in System.IO.File.ReadLines(Export.dataPath + filename))
+        foreach (string line in System.IO.File.ReadLines(Path.Combine(Export.dataPath, filename)))
         {
             jsonData[i] = JsonUtility.FromJson<Export.objData>(line);
             i++;

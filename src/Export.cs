@@ -41,7 +41,7 @@ public class Export : MonoBehaviour
         else
         {
             projectName = projectNameInput.text;
-            if (File.Exists(dataPath + projectNameInput.text + ".json"))
+            if (File.Exists(Path.Combine(dataPath, projectNameInput.text + ".json")))
             {
                 WarningBox.SetActive(true);
             }
@@ -54,8 +54,8 @@ public class Export : MonoBehaviour
 
     public void SaveData()
     {
-        ScreenCapture.CaptureScreenshot(dataPath + projectName + ".png", 2);
-        Debug.Log("Screenshot saved: " + dataPath + projectName + ".png");
+        ScreenCapture.CaptureScreenshot(Path.Combine(dataPath, projectName + ".png"), 2);
+        Debug.Log("Screenshot saved: " + Path.Combine(dataPath, projectName + ".png"));
 
         GetComponent<RuntimeExporterMono>().Export3D(projectName); 
 
@@ -81,8 +81,8 @@ public class Export : MonoBehaviour
             markerNum++;
         }
 
-        File.WriteAllText(dataPath + projectName + ".json", string.Empty);
-        File.AppendAllLines(dataPath + projectName + ".json", SavedObjects);
+        File.WriteAllText(Path.Combine(dataPath, projectName + ".json"), string.Empty);
+        File.AppendAllLines(Path.Combine(dataPath, projectName + ".json"), SavedObjects);
     }
 
     public void DataPathChanged()

@@ -26,6 +26,11 @@ public class TrackingTests : SceneTest
         var o = JsonUtility.FromJson<Export.objData>(lines[0]);
         Assert.Equal(("Obj1", -4f, 0.5f, 2f, 1f), (o.name, o.posx, o.posy, o.posz, o.scx));
         Assert.Equal(90, o.roty, 3);
+        Save("Run2", ""); // the folder typed without a trailing separator
+        Save("Run2", "");
+        Assert.True(F.Exists(Dir + "/Run2.json") && F.Exists(Dir + "/Run2.png") && Find("Canvas/WarningBox"));
+        Show(1, "Run2.json");
+        Assert.Equal(2, GameObject.FindGameObjectsWithTag("ShownData").Single().transform.childCount);
     }
 
     [Fact]
@@ -192,9 +197,9 @@ public class TrackingTests : SceneTest
         Assert.Equal("(1.00, 2.00, 3.00)", Qr());
     }
 
-    void Save(string name)
+    void Save(string name, string separator = "/")
     {
-        Host.Execute("type Canvas/DataPath " + Dir + "/");
+        Host.Execute("type Canvas/DataPath " + Dir + separator);
         Host.Execute("call Export Export DataPathChanged");
         Host.Execute("type Canvas/ProjectName " + name);
         Host.Execute("call Export Export SaveButton");
