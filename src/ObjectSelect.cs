@@ -77,6 +77,7 @@ public class ObjectSelect : MonoBehaviour
         cg.alpha = 1f;
 
         selectedObjID = gameObject.GetInstanceID();
+        ToggleUnit(unitDropDown);
         isSelected = true;
         originalColor = trackRenderer.material.color;
         trackRenderer.material.color = selectionColor;

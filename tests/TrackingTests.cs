@@ -105,6 +105,8 @@ public class TrackingTests : SceneTest
         Host.Execute("type Canvas/ObjEdit/Height 19.685");
         Assert.Equal("Chair (2.00, 1.00, 0.50)", obj1.name + " " + obj1.transform.localScale);
         Assert.Equal("Obj2 (1.00, 1.00, 1.00)", Find("Obj2").name + " " + Find("Obj2").transform.localScale);
+        Click(Find("Obj2"));
+        Assert.Equal("39.37", Field("ObjEdit/Width"));
     }
 
     [Fact]
