@@ -47,6 +47,7 @@ public class QRcode : MonoBehaviour
         if (i % 100 == 0)
         {
             i = 0;
+            Destroy(QR.texture);
             QR.texture = generateQR(transform.localPosition.ToString());
         }
         i++;

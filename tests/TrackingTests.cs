@@ -195,8 +195,10 @@ public class TrackingTests : SceneTest
         Find("ViveTracker").transform.position = new Vector3(1, 2, 3);
         Engine.RunFrames(98);
         Assert.Equal("0.00, 0.00, 0.00", Qr());
+        var old = Find<RawImage>("Canvas/QR").texture;
         Engine.RunFrame();
         Assert.Equal("(1.00, 2.00, 3.00)", Qr());
+        Assert.False(old); // the replaced texture is destroyed
     }
 
     void Save(string name, string separator = "/")
