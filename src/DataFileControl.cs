@@ -8,7 +8,7 @@ public class DataFileControl : MonoBehaviour
     // using this to load JSON data
     private string jsonString;
     private string filename;
-    // 16 is enough
+    // 16 to begin with; showData grows it for a longer file
     private Export.objData[] jsonData = new Export.objData[16];
 
     public Button ShowButton;
@@ -25,6 +25,8 @@ public class DataFileControl : MonoBehaviour
         int i = 0;
         foreach (string line in System.IO.File.ReadLines(Path.Combine(Export.dataPath, filename)))
         {
+            if (i == jsonData.Length)
+                System.Array.Resize(ref jsonData, i + 16);
             jsonData[i] = JsonUtility.FromJson<Export.objData>(line);
             i++;
         }

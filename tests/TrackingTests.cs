@@ -69,6 +69,10 @@ public class TrackingTests : SceneTest
         Engine.RunFrame();
         Assert.Empty(GameObject.FindGameObjectsWithTag("ShownData"));
         Assert.True(row.ShowButton.interactable);
+        for (int i = 3; i <= 17; i++) new GameObject("Obj" + i) { tag = "Marker" };
+        Save("Run2");
+        Show(2, "Run2.json"); // more lines than the 16 slots
+        Assert.Equal(17, GameObject.FindGameObjectsWithTag("ShownData").Single().transform.childCount);
     }
 
     [Fact]
