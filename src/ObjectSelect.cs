@@ -96,20 +96,20 @@ public class ObjectSelect : MonoBehaviour
 
     void SubmitWidth(InputField input)
     {
-        if (selectedObjID != gameObject.GetInstanceID()) return;
-        transform.localScale = new Vector3(float.Parse(input.text) / unit, transform.localScale.y, transform.localScale.z);
+        if (selectedObjID != gameObject.GetInstanceID() || !float.TryParse(input.text, out float width)) return;
+        transform.localScale = new Vector3(width / unit, transform.localScale.y, transform.localScale.z);
     }
 
     void SubmitLength(InputField input)
     {
-        if (selectedObjID != gameObject.GetInstanceID()) return;
-        transform.localScale = new Vector3(transform.localScale.x, float.Parse(input.text) / unit, transform.localScale.z);
+        if (selectedObjID != gameObject.GetInstanceID() || !float.TryParse(input.text, out float length)) return;
+        transform.localScale = new Vector3(transform.localScale.x, length / unit, transform.localScale.z);
     }
 
     void SubmitHeight(InputField input)
     {
-        if (selectedObjID != gameObject.GetInstanceID()) return;
-        transform.localScale = new Vector3(transform.localScale.x, transform.localScale.y, float.Parse(input.text) / unit);
+        if (selectedObjID != gameObject.GetInstanceID() || !float.TryParse(input.text, out float height)) return;
+        transform.localScale = new Vector3(transform.localScale.x, transform.localScale.y, height / unit);
     }
 
     void ToggleTrackRotation(Button trackRotation)
