@@ -22,7 +22,7 @@ public class SelectModel : MonoBehaviour
     public Image trackerStatusImage;
     public Text trackerTextID;
     public Text bindButtonText;
-    private Transform parentBackup;
+    private System.Collections.Generic.Dictionary<Transform, Transform> parentBackup = new System.Collections.Generic.Dictionary<Transform, Transform>();
     private bool bBinded;
 
     
@@ -194,7 +194,7 @@ public class SelectModel : MonoBehaviour
 
                     // The previous parent is kept so Unbind can restore it; SetParent keeps the
                     // world position by default, so the part does not jump.
-                    parentBackup = selectedObject.transform.parent;
+                    parentBackup[selectedObject] = selectedObject.transform.parent;
                     selectedObject.transform.SetParent(parent.transform);
 
                     trackerStatusImage.color = Color.cyan;
@@ -205,7 +205,8 @@ public class SelectModel : MonoBehaviour
         }
         else
         {
-            selectedObject.transform.SetParent(parentBackup);
+            parentBackup.TryGetValue(selectedObject, out Transform oldParent);
+            selectedObject.transform.SetParent(oldParent);
             bBinded = false;
             trackerStatusImage.color = Color.gray;
             bindButtonText.text = "Bind";
