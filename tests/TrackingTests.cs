@@ -26,6 +26,11 @@ public class TrackingTests : SceneTest
         var o = JsonUtility.FromJson<Export.objData>(lines[0]);
         Assert.Equal(("Obj1", -4f, 0.5f, 2f, 1f), (o.name, o.posx, o.posy, o.posz, o.scx));
         Assert.Equal(90, o.roty, 3);
+        Save("Run2", ""); // the folder typed without a trailing separator
+        Save("Run2", "");
+        Assert.True(F.Exists(Dir + "/Run2.json") && F.Exists(Dir + "/Run2.png") && Find("Canvas/WarningBox"));
+        Show(1, "Run2.json");
+        Assert.Equal(2, GameObject.FindGameObjectsWithTag("ShownData").Single().transform.childCount);
     }
 
     [Fact]
@@ -64,6 +69,10 @@ public class TrackingTests : SceneTest
         Engine.RunFrame();
         Assert.Empty(GameObject.FindGameObjectsWithTag("ShownData"));
         Assert.True(row.ShowButton.interactable);
+        for (int i = 3; i <= 17; i++) new GameObject("Obj" + i) { tag = "Marker" };
+        Save("Run2");
+        Show(2, "Run2.json"); // more lines than the 16 slots
+        Assert.Equal(17, GameObject.FindGameObjectsWithTag("ShownData").Single().transform.childCount);
     }
 
     [Fact]
@@ -100,6 +109,8 @@ public class TrackingTests : SceneTest
         Host.Execute("type Canvas/ObjEdit/Height 19.685");
         Assert.Equal("Chair (2.00, 1.00, 0.50)", obj1.name + " " + obj1.transform.localScale);
         Assert.Equal("Obj2 (1.00, 1.00, 1.00)", Find("Obj2").name + " " + Find("Obj2").transform.localScale);
+        Click(Find("Obj2"));
+        Assert.Equal("39.37", Field("ObjEdit/Width"));
     }
 
     [Fact]
@@ -130,6 +141,11 @@ public class TrackingTests : SceneTest
         Host.Execute("call ModelSelect SelectModel PlusEditModelButton Canvas/ModelEdit/PosY");
         Host.Execute("call ModelSelect SelectModel MinusEditModelButton Canvas/ModelEdit/PosZ");
         Assert.Equal("(1.50, 0.51, 1.99)", wall.transform.position.ToString());
+        var root = GameObject.CreatePrimitive(PrimitiveType.Cube); // a part at the scene root
+        root.transform.position = new Vector3(2, 0.5f, 0);
+        Click(root);
+        Host.Execute("type Canvas/ModelEdit/PosX 3");
+        Assert.Equal("(3.00, 0.50, 0.00) Bind", root.transform.position + " " + Find<Text>("Canvas/ModelEdit/Bind/Text").text);
     }
 
     [Fact]
@@ -152,11 +168,14 @@ public class TrackingTests : SceneTest
         Click(new Vector3(2, 0, 0));
         Assert.Null(Find("Canvas/ModelEdit"));
         Assert.Equal(Color.white, text.GetComponent<Renderer>().sharedMaterial.color);
-        Click(Find("Model/Wall"));
+        Click(text);
         Host.Execute("call ModelSelect SelectModel DeleteModelElementButton");
         Engine.RunFrame();
-        Assert.Null(Find("Model/Wall"));
+        Assert.Null(Find("Model/Text"));
         Assert.Null(Find("Canvas/ModelEdit"));
+        Click(Find("Model/Wall"));
+        Host.Execute("type Canvas/ModelEdit/ModelName Door");
+        Assert.DoesNotContain("input failed", Log.ToString());
     }
 
     [Fact]
@@ -180,13 +199,15 @@ public class TrackingTests : SceneTest
         Find("ViveTracker").transform.position = new Vector3(1, 2, 3);
         Engine.RunFrames(98);
         Assert.Equal("0.00, 0.00, 0.00", Qr());
+        var old = Find<RawImage>("Canvas/QR").texture;
         Engine.RunFrame();
         Assert.Equal("(1.00, 2.00, 3.00)", Qr());
+        Assert.False(old); // the replaced texture is destroyed
     }
 
-    void Save(string name)
+    void Save(string name, string separator = "/")
     {
-        Host.Execute("type Canvas/DataPath " + Dir + "/");
+        Host.Execute("type Canvas/DataPath " + Dir + separator);
         Host.Execute("call Export Export DataPathChanged");
         Host.Execute("type Canvas/ProjectName " + name);
         Host.Execute("call Export Export SaveButton");
