@@ -66,8 +66,8 @@ public class PlanControl : MonoBehaviour
     private LayerManager layerManager;                          //  LayerManager script
     public Toggle controlAllLayersToggle;                       //  Toggle for controlling all layers
     /// <summary>
-    /// Set only when all-layers mode is entered with at least one layer plane. While it is null,
-    /// leaving that mode restores no layer.
+    /// Set when all-layers mode is entered with a plane on the first layer. Null stands for the
+    /// scene root, so leaving that mode then puts the layer planes back at the root.
     /// </summary>
     private Transform originalParent;                           //  Original parent of layer planes
     private ColorPalette VIOSOColors;                           //  ColorPalette
@@ -386,7 +386,7 @@ public class PlanControl : MonoBehaviour
                 // World position, rotation and scale are captured before reparenting and written
                 // back afterwards, so moves made on the group stay with each plane; lossyScale,
                 // the world scale, is written as the local scale.
-                if (layer.layerPlane != null && originalParent != null)
+                if (layer.layerPlane != null)
                 {
                     Transform planeTransform = layer.layerPlane.transform;
                     Vector3 worldPos = planeTransform.position;

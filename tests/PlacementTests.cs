@@ -95,6 +95,11 @@ public class PlacementTests : SceneTest
         Assert.False(Find<Toggle>(P + "AllLayers").isOn);
         Assert.Equal("[1]", Text(P + "CurrentLayer"));
         Assert.Same(other.gameObject, Find<PlanControl>("Manager").planeDXF);
+
+        // Planes at the scene root go back to the root, not away with the parent.
+        Do(C + "LayerManager UnparentAllLayerPlanes", "set " + P + "AllLayers true", B + "Right", "set " + P + "AllLayers false", "");
+        Assert.True(plane && other && plane.parent == null);
+        Near(V(0, 0.011f, 0.2f), plane.position);
     }
 
     // The 40x20 image shows at 1200x600 on the screen centre: x 660, 1260 are its pixels 10, 30.
