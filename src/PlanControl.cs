@@ -280,13 +280,13 @@ public class PlanControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Text that does not parse is ignored, and the field keeps that text until the plane's scale
-    /// next changes.
+    /// Text that does not parse, or zero, is ignored, and the field keeps that text until the
+    /// plane's scale next changes.
     /// </summary>
     private void OnScaleInputEndEdit(string value)
     {
         // Try to parse the input value as a float
-        if (float.TryParse(value, out float newScale))
+        if (float.TryParse(value, out float newScale) && newScale != 0)
         {
             // Maintain aspect ratio: set uniform scale
             Vector3 currentScale = planeDXF.transform.localScale;

@@ -35,7 +35,7 @@ public class PlacementTests : SceneTest
         Assert.Equal("1%", Text(P + "Step/Text"));
         Near(V(-0.09f, 0.01f, 0.09f), plane.position);
         Near(V(2.178f, 1.089f, 1.089f), plane.localScale);
-        Do("type " + P + "ScaleInput 4", PC + "RotateModel y", PC + "RotateModel -y", PC + "RotateModel x", PC + "RotateModel z", PC + "FlipBackground");
+        Do("type " + P + "ScaleInput 0", "type " + P + "ScaleInput 4", PC + "RotateModel y", PC + "RotateModel -y", PC + "RotateModel x", PC + "RotateModel z", PC + "FlipBackground");
         Near(V(4, 2, 2), plane.localScale);
         Assert.True(plane.rotation == Quaternion.Euler(90, 0, 0) * Quaternion.Euler(0, 0, 90) * Quaternion.Euler(0, 180, 0));
         Do(PC + "ResetBckgPositionButton");
