@@ -272,7 +272,11 @@ public class AutoScaler : MonoBehaviour
         pixelDistance = Mathf.Sqrt(deltaX * deltaX + deltaY * deltaY);
 
         // 2. Real-world distance
-        float.TryParse(measurement.text, out measurementMeters); // receive the string from the inputfield
+        if (!float.TryParse(measurement.text, out measurementMeters)) // receive the string from the inputfield
+        {
+            SystemMonitor.consoleLog.text = "(!) Measurement is not a number. Type the distance first";
+            return;
+        }
         switch (unitDropdown.value)  // convert, receive the dropdown value (0=meters, 1=inches, 2=feet)
         {
             case 1: measurementMeters *= 0.0254f; break;

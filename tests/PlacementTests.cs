@@ -160,6 +160,8 @@ public class PlacementTests : SceneTest
         Click(1260, 540);
         Do(AS + "ApplyAutoScaler");
         Assert.Equal("(!) No input measurement. Type the distance first", Text("Canvas/Console"));
+        Do(M + "two", AS + "ApplyAutoScaler");
+        Assert.Equal("(!) Measurement is not a number. Type the distance first", Text("Canvas/Console"));
         Do(AS + "CancelAutoScaler");
         var s = Find<AutoScaler>("Manager");
         Assert.False(s.autoScalerUI.activeSelf || s.blackoutPanel.activeSelf || s.previewImage.gameObject.activeSelf || s.pointMarkers[2].activeSelf);
