@@ -174,7 +174,7 @@ public class PlanControl : MonoBehaviour
                 if (Input.GetMouseButtonDown(0) && !EventSystem.current.IsPointerOverGameObject())
                 {
                     // Perform a raycast to detect if the planeDXF is under the mouse
-                    if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit) && hit.transform == planeDXF.transform)
+                    if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit) && hit.transform.IsChildOf(planeDXF.transform))
                     {
                         // Record the initial offset and depth
                         dragZ = Camera.main.WorldToScreenPoint(planeDXF.transform.position).z;
@@ -185,8 +185,8 @@ public class PlanControl : MonoBehaviour
                         mouseWorldPos.z = dragZ;
                         dragOffset = planeDXF.transform.position - Camera.main.ScreenToWorldPoint(mouseWorldPos);
 
-                        // Dragging starts only if the ray's hit is planeDXF's own transform, so a
-                        // press on another object or on empty space never moves it.
+                        // Dragging starts only if the ray hits planeDXF or one of its children (the
+                        // layer planes in all-layers mode), so a press elsewhere never moves it.
                         isDragging = true;
                     }
                     else

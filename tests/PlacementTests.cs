@@ -91,15 +91,17 @@ public class PlacementTests : SceneTest
         Assert.Equal("[0]", Text(P + "CurrentLayer"));
 
         // Selecting a layer unchecks the toggle, which leaves the mode.
-        Do("set " + P + "AllLayers true", "click Canvas/Layers/Layer1/Control");
+        // A drag on a layer plane moves them all.
+        Do("set " + P + "AllLayers true", PC + "ToggleMouseControl", "mouse 960 540", "press", "", "mouse 1152 444", "", "release", "", "click Canvas/Layers/Layer1/Control");
         Assert.False(Find<Toggle>(P + "AllLayers").isOn);
         Assert.Equal("[1]", Text(P + "CurrentLayer"));
         Assert.Same(other.gameObject, Find<PlanControl>("Manager").planeDXF);
+        Near(V(5 * 96 / 540f, 0.022f, 0.1f + 5 * 192 / 540f), other.position);
 
         // Planes at the scene root go back to the root, not away with the parent.
         Do(C + "LayerManager UnparentAllLayerPlanes", "set " + P + "AllLayers true", B + "Right", "set " + P + "AllLayers false", "");
         Assert.True(plane && other && plane.parent == null);
-        Near(V(0, 0.011f, 0.2f), plane.position);
+        Near(V(5 * 96 / 540f, 0.011f, 0.2f + 5 * 192 / 540f), plane.position);
     }
 
     // The 40x20 image shows at 1200x600 on the screen centre: x 660, 1260 are its pixels 10, 30.

@@ -179,6 +179,7 @@ namespace UnityEngine
         public Transform parent { get => parentRef; set => SetParent(value, true); }
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
+        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public Transform Find(string path)
         {
