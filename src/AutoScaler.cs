@@ -11,6 +11,7 @@ public class AutoScaler : MonoBehaviour
 
     LayerManager layerManager;       // for accessing the layers
     Texture2D activateTexture;          // the image from the imported layer image
+    Vector2 previewSize;                // preview size in the scene, the base of each activation's size
     Vector2[] points = new Vector2[3];  // ratios of each point on the image (0,0) top left (1,1) bottom right
     int pointIndex = 1;
     int selectedPointIndex = -1;
@@ -39,6 +40,7 @@ public class AutoScaler : MonoBehaviour
         layerManager = GetComponent<LayerManager>();
 
         imageContainer = previewImage.transform.parent as RectTransform;  // needed for panning
+        previewSize = previewImage.rectTransform.sizeDelta;
 
         originMarker = new GameObject("OriginMarker");
         originMarker.transform.SetParent(imageContainer);
@@ -235,11 +237,11 @@ public class AutoScaler : MonoBehaviour
 
         if (aspectRatio >= 1) // Landscape or square
         {
-            autoScalerCanvas.sizeDelta = new Vector2(autoScalerCanvas.sizeDelta.y * aspectRatio, autoScalerCanvas.sizeDelta.y);
+            autoScalerCanvas.sizeDelta = new Vector2(previewSize.y * aspectRatio, previewSize.y);
         }
         else // Portrait
         {
-            autoScalerCanvas.sizeDelta = new Vector2(autoScalerCanvas.sizeDelta.x, autoScalerCanvas.sizeDelta.x / aspectRatio);
+            autoScalerCanvas.sizeDelta = new Vector2(previewSize.x, previewSize.x / aspectRatio);
         }
 
         previewImage.sprite = Sprite.Create(activateTexture, new Rect(0, 0, activateTexture.width, activateTexture.height), new Vector2(0.5f, 0.5f));

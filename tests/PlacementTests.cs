@@ -125,6 +125,10 @@ public class PlacementTests : SceneTest
         Do(M + "2", AS + "ApplyAutoScaler");
         Near(V(0.4f, 1, 0.2f), plane.localScale);   // 2 m over 20 px
         Assert.False(scaler.autoScalerUI.activeSelf || scaler.pointMarkers[1].activeSelf);
+        // A portrait layer then shows at the scene's width, not the last preview's.
+        Answer(Png("tall.png", 20, 40));
+        Do("click Canvas/Layers/Layer1/Import", AS + "ActivateAutoScaler");
+        Assert.Equal(new Vector2(600, 1200), scaler.previewImage.rectTransform.sizeDelta);
     }
 
     [Fact]
