@@ -244,6 +244,7 @@ public class AutoScaler : MonoBehaviour
             autoScalerCanvas.sizeDelta = new Vector2(previewSize.x, previewSize.x / aspectRatio);
         }
 
+        if (previewImage.sprite != null) Destroy(previewImage.sprite); // the last activation's sprite
         previewImage.sprite = Sprite.Create(activateTexture, new Rect(0, 0, activateTexture.width, activateTexture.height), new Vector2(0.5f, 0.5f));
 
         // Activate UI
