@@ -66,8 +66,8 @@ public class PlanControl : MonoBehaviour
     private LayerManager layerManager;                          //  LayerManager script
     public Toggle controlAllLayersToggle;                       //  Toggle for controlling all layers
     /// <summary>
-    /// Set only when all-layers mode is entered with at least one layer plane. While it is null,
-    /// leaving that mode restores no layer.
+    /// Set when all-layers mode is entered with a plane on the first layer. Null stands for the
+    /// scene root, so leaving that mode then puts the layer planes back at the root.
     /// </summary>
     private Transform originalParent;                           //  Original parent of layer planes
     private ColorPalette VIOSOColors;                           //  ColorPalette
@@ -174,7 +174,7 @@ public class PlanControl : MonoBehaviour
                 if (Input.GetMouseButtonDown(0) && !EventSystem.current.IsPointerOverGameObject())
                 {
                     // Perform a raycast to detect if the planeDXF is under the mouse
-                    if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit) && hit.transform == planeDXF.transform)
+                    if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit) && hit.transform.IsChildOf(planeDXF.transform))
                     {
                         // Record the initial offset and depth
                         dragZ = Camera.main.WorldToScreenPoint(planeDXF.transform.position).z;
@@ -185,8 +185,8 @@ public class PlanControl : MonoBehaviour
                         mouseWorldPos.z = dragZ;
                         dragOffset = planeDXF.transform.position - Camera.main.ScreenToWorldPoint(mouseWorldPos);
 
-                        // Dragging starts only if the ray's hit is planeDXF's own transform, so a
-                        // press on another object or on empty space never moves it.
+                        // Dragging starts only if the ray hits planeDXF or one of its children (the
+                        // layer planes in all-layers mode), so a press elsewhere never moves it.
                         isDragging = true;
                     }
                     else
@@ -280,13 +280,13 @@ public class PlanControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Text that does not parse is ignored, and the field keeps that text until the plane's scale
-    /// next changes.
+    /// Text that does not parse, or zero, is ignored, and the field keeps that text until the
+    /// plane's scale next changes.
     /// </summary>
     private void OnScaleInputEndEdit(string value)
     {
         // Try to parse the input value as a float
-        if (float.TryParse(value, out float newScale))
+        if (float.TryParse(value, out float newScale) && newScale != 0)
         {
             // Maintain aspect ratio: set uniform scale
             Vector3 currentScale = planeDXF.transform.localScale;
@@ -386,7 +386,7 @@ public class PlanControl : MonoBehaviour
                 // World position, rotation and scale are captured before reparenting and written
                 // back afterwards, so moves made on the group stay with each plane; lossyScale,
                 // the world scale, is written as the local scale.
-                if (layer.layerPlane != null && originalParent != null)
+                if (layer.layerPlane != null)
                 {
                     Transform planeTransform = layer.layerPlane.transform;
                     Vector3 worldPos = planeTransform.position;

@@ -35,7 +35,7 @@ public class PlacementTests : SceneTest
         Assert.Equal("1%", Text(P + "Step/Text"));
         Near(V(-0.09f, 0.01f, 0.09f), plane.position);
         Near(V(2.178f, 1.089f, 1.089f), plane.localScale);
-        Do("type " + P + "ScaleInput 4", PC + "RotateModel y", PC + "RotateModel -y", PC + "RotateModel x", PC + "RotateModel z", PC + "FlipBackground");
+        Do("type " + P + "ScaleInput 0", "type " + P + "ScaleInput 4", PC + "RotateModel y", PC + "RotateModel -y", PC + "RotateModel x", PC + "RotateModel z", PC + "FlipBackground");
         Near(V(4, 2, 2), plane.localScale);
         Assert.True(plane.rotation == Quaternion.Euler(90, 0, 0) * Quaternion.Euler(0, 0, 90) * Quaternion.Euler(0, 180, 0));
         Do(PC + "ResetBckgPositionButton");
@@ -91,10 +91,17 @@ public class PlacementTests : SceneTest
         Assert.Equal("[0]", Text(P + "CurrentLayer"));
 
         // Selecting a layer unchecks the toggle, which leaves the mode.
-        Do("set " + P + "AllLayers true", "click Canvas/Layers/Layer1/Control");
+        // A drag on a layer plane moves them all.
+        Do("set " + P + "AllLayers true", PC + "ToggleMouseControl", "mouse 960 540", "press", "", "mouse 1152 444", "", "release", "", "click Canvas/Layers/Layer1/Control");
         Assert.False(Find<Toggle>(P + "AllLayers").isOn);
         Assert.Equal("[1]", Text(P + "CurrentLayer"));
         Assert.Same(other.gameObject, Find<PlanControl>("Manager").planeDXF);
+        Near(V(5 * 96 / 540f, 0.022f, 0.1f + 5 * 192 / 540f), other.position);
+
+        // Planes at the scene root go back to the root, not away with the parent.
+        Do(C + "LayerManager UnparentAllLayerPlanes", "set " + P + "AllLayers true", B + "Right", "set " + P + "AllLayers false", "");
+        Assert.True(plane && other && plane.parent == null);
+        Near(V(5 * 96 / 540f, 0.011f, 0.2f + 5 * 192 / 540f), plane.position);
     }
 
     // The 40x20 image shows at 1200x600 on the screen centre: x 660, 1260 are its pixels 10, 30.
@@ -118,6 +125,10 @@ public class PlacementTests : SceneTest
         Do(M + "2", AS + "ApplyAutoScaler");
         Near(V(0.4f, 1, 0.2f), plane.localScale);   // 2 m over 20 px
         Assert.False(scaler.autoScalerUI.activeSelf || scaler.pointMarkers[1].activeSelf);
+        // A portrait layer then shows at the scene's width, not the last preview's.
+        Answer(Png("tall.png", 20, 40));
+        Do("click Canvas/Layers/Layer1/Import", AS + "ActivateAutoScaler");
+        Assert.Equal(new Vector2(600, 1200), scaler.previewImage.rectTransform.sizeDelta);
     }
 
     [Fact]
@@ -155,6 +166,8 @@ public class PlacementTests : SceneTest
         Click(1260, 540);
         Do(AS + "ApplyAutoScaler");
         Assert.Equal("(!) No input measurement. Type the distance first", Text("Canvas/Console"));
+        Do(M + "two", AS + "ApplyAutoScaler");
+        Assert.Equal("(!) Measurement is not a number. Type the distance first", Text("Canvas/Console"));
         Do(AS + "CancelAutoScaler");
         var s = Find<AutoScaler>("Manager");
         Assert.False(s.autoScalerUI.activeSelf || s.blackoutPanel.activeSelf || s.previewImage.gameObject.activeSelf || s.pointMarkers[2].activeSelf);
