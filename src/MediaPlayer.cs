@@ -26,6 +26,7 @@ public class MediaPlayer : MonoBehaviour
         if (paths.Length > 0)
         {
             AddMediaToPlaylist(paths[0]);
+            SavePlaylist();
         }
     }
 
@@ -91,6 +92,7 @@ public class MediaPlayer : MonoBehaviour
     public void DeleteFile(string path)
     {
         mediaPaths.Remove(path);
+        SavePlaylist();
     }
     
     void SavePlaylist()

@@ -108,6 +108,12 @@ public class MediaTests : SceneTest
         Row(0).deleteButton.onClick.Invoke();
         Engine.RunFrame();
         Assert.Equal(1, content.childCount);
+        // Another scene and back (as the mode dropdown loads them): the list is as it was left.
+        Load(Scenes.Planning);
+        Load(Scenes.Media);
+        content = Find("Canvas/Playlist/Content").transform;
+        Assert.Equal(1, content.childCount);
+        Assert.Equal("show.mp4", Row(0).fileNameText.text);
 
         Application.Quit();
         Engine.RunFrame();
