@@ -41,6 +41,7 @@ public class MediaPlayer : MonoBehaviour
 
     bool IsVideoFile(string path)
     {
+        path = path.ToLowerInvariant();
         return path.EndsWith(".mp4") || path.EndsWith(".mov") || path.EndsWith(".avi");
     }
 
