@@ -12,6 +12,7 @@ public class MediaPlayer : MonoBehaviour
     private List<string> mediaPaths = new List<string>();
     private List<MediaItemUI> playlistUIItems = new List<MediaItemUI>();
     private bool isPlayingVideo = false;
+    private Texture2D imageTexture; // Image shown on the floor
     public GameObject playlistContent; // Container for all playlist items
     
     void Start()
@@ -56,6 +57,8 @@ public class MediaPlayer : MonoBehaviour
         Texture2D tex = LoadImageFromFile(path);
         if (tex != null)
         {
+            if (imageTexture != null) Destroy(imageTexture);
+            imageTexture = tex;
             floorRenderer.material.mainTexture = tex;
         }
     }
@@ -66,6 +69,7 @@ public class MediaPlayer : MonoBehaviour
         Texture2D tex = new Texture2D(2, 2);
         if (tex.LoadImage(data))
             return tex;
+        Destroy(tex);
         return null;
     }
 
