@@ -92,6 +92,7 @@ public class MediaManager : MonoBehaviour
                 }
                 else
                 {
+                    Destroy(loadedTexture);
                     Debug.LogError("LoadImage returned false for: " + config.defaultPicturePath);
                 }
             }
@@ -147,10 +148,10 @@ public class MediaManager : MonoBehaviour
             try
             {
                 byte[] data = File.ReadAllBytes(path);
-                if (pictureTexture != null) Destroy(pictureTexture);
                 Texture2D loadedTexture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
                 if (loadedTexture.LoadImage(data))
                 {
+                    if (pictureTexture != null) Destroy(pictureTexture);
                     pictureTexture = loadedTexture;
                     if (targetRenderer != null)
                     {
@@ -174,6 +175,7 @@ public class MediaManager : MonoBehaviour
                 }
                 else
                 {
+                    Destroy(loadedTexture);
                     Debug.LogError("LoadImage returned false for: " + path);
                 }
             }
