@@ -194,6 +194,7 @@ public class MediaManager : MonoBehaviour
             mat.mainTexture = pictureTexture;
             mediaPlane.SetActive(true);
             ApplyFitAspectRatio();
+            StopAllCoroutines();
             StartCoroutine(Fade(0f, 1f));
         }
     }
@@ -213,6 +214,7 @@ public class MediaManager : MonoBehaviour
 
         mat.mainTextureScale = Vector2.one;
         mat.mainTextureOffset = Vector2.zero;
+        StopAllCoroutines();
         StartCoroutine(Fade(0f, 1f));
     }
     
