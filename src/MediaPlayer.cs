@@ -12,6 +12,7 @@ public class MediaPlayer : MonoBehaviour
     private List<string> mediaPaths = new List<string>();
     private List<MediaItemUI> playlistUIItems = new List<MediaItemUI>();
     private bool isPlayingVideo = false;
+    private Texture2D imageTexture; // Image shown on the floor
     public GameObject playlistContent; // Container for all playlist items
     
     void Start()
@@ -26,6 +27,7 @@ public class MediaPlayer : MonoBehaviour
         if (paths.Length > 0)
         {
             AddMediaToPlaylist(paths[0]);
+            SavePlaylist();
         }
     }
 
@@ -40,6 +42,7 @@ public class MediaPlayer : MonoBehaviour
 
     bool IsVideoFile(string path)
     {
+        path = path.ToLowerInvariant();
         return path.EndsWith(".mp4") || path.EndsWith(".mov") || path.EndsWith(".avi");
     }
 
@@ -54,6 +57,8 @@ public class MediaPlayer : MonoBehaviour
         Texture2D tex = LoadImageFromFile(path);
         if (tex != null)
         {
+            if (imageTexture != null) Destroy(imageTexture);
+            imageTexture = tex;
             floorRenderer.material.mainTexture = tex;
         }
     }
@@ -64,6 +69,7 @@ public class MediaPlayer : MonoBehaviour
         Texture2D tex = new Texture2D(2, 2);
         if (tex.LoadImage(data))
             return tex;
+        Destroy(tex);
         return null;
     }
 
@@ -91,6 +97,7 @@ public class MediaPlayer : MonoBehaviour
     public void DeleteFile(string path)
     {
         mediaPaths.Remove(path);
+        SavePlaylist();
     }
     
     void SavePlaylist()
