@@ -78,6 +78,7 @@ public class LayerManager : MonoBehaviour
 
             layers[iLayer].layerType = LayerType.Image;
             layers[iLayer].filePath = path;
+            if (layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
             layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = tex;
 
             float x = projectionCamera.orthographicSize * 0.2f;
@@ -155,6 +156,7 @@ public class LayerManager : MonoBehaviour
         layers[iLayer].layerType = LayerType.CAD;
         layers[iLayer].pdfPageIndex = 0;
         layers[iLayer].filePath = path;
+        if (layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
         layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = texture;
 
         float x = projectionCamera.orthographicSize * 0.2f;
@@ -202,6 +204,7 @@ public class LayerManager : MonoBehaviour
         layers[iLayer].layerType = LayerType.PDF;
         layers[iLayer].pdfPageIndex = pdfPageIndex;
         layers[iLayer].filePath = path;
+        if (layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
         layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = texture;
        
         float x = projectionCamera.orthographicSize * 0.2f;
@@ -284,6 +287,7 @@ public class LayerManager : MonoBehaviour
             int imageHeight = activePdfDoc.GetPageHeight(pageIndex);
             float ratio = (float)imageWidth / imageHeight;
 
+            if (layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
             layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = activePdfRenderer.RenderPageToTexture(activePdfDoc.GetPage(pageIndex), maxSize, Mathf.RoundToInt(maxSize / ratio));
             layers[iActiveLayer].pdfPageIndex = pageIndex;
         }

@@ -65,7 +65,10 @@ public class LayerTests : SceneTest
         var input = Find<InputField>("Canvas/PdfPageUI/PageInput");
         Assert.Equal("1", input.text);
 
+        var page1 = Tex(2);
         Layers.PdfNextPage(input);
+        Engine.RunFrame(); // the replaced page is destroyed, not the shown one
+        Assert.True(page1 == null && Tex(2) != null);
         Assert.Equal(("2", 1, 100, 71), (input.text, Layers.layers[2].pdfPageIndex, Tex(2).width, Tex(2).height));
         Layers.PdfNextPage(input); // already the last page
         Assert.Equal("2", input.text);
@@ -75,6 +78,11 @@ public class LayerTests : SceneTest
         Assert.Equal("1", input.text);
         Host.Execute("type Canvas/PdfPageUI/PageInput 3"); // out of range: ignored
         Assert.Equal((0, 142), (Layers.layers[2].pdfPageIndex, Tex(2).height));
+        var shown = Tex(2); // so is the texture a re-import replaces
+        Answer(Dir + "/plan.pdf");
+        Click("Layer2", "Import");
+        Engine.RunFrames(2);
+        Assert.True(shown == null && Tex(2) != null);
 
         // An unreadable PDF turns the loading box off and leaves the layer.
         Answer(File("bad.pdf", new byte[] { 1, 2, 3 }));
@@ -157,12 +165,14 @@ public class LayerTests : SceneTest
         Answer(path);
         Click("Layer0", "Import");
         Assert.True(Layers.fileWatcherIcon.activeSelf);
+        var old = Tex(0);
         Plane(0).transform.localScale = new Vector3(3, 1, 3);
         Thread.Sleep(100);
         Png("watched.png", 30, 30);
         var clock = Stopwatch.StartNew();
         while (Tex(0).width != 30 && clock.ElapsedMilliseconds < 5000) { Engine.RunFrame(); Thread.Sleep(20); }
         Assert.Equal(30, Tex(0).height);
+        Assert.True(old == null && Tex(0) != null); // the replaced texture is destroyed
         Assert.True(Plane(0).transform.localScale == new Vector3(3, 1, 3));
         Assert.StartsWith("FileWatcher: New file", SystemMonitor.consoleLog.text);
 

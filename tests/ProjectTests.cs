@@ -57,7 +57,10 @@ public class ProjectTests : SceneTest
 
         // A missing file: layer cleared, reported. Invalid JSON, cancelled dialogs: no change.
         F.Delete(b);
+        var old = Layer(0).layerPlane.GetComponent<Renderer>().material.mainTexture;
         P.LoadProject(project);
+        Engine.RunFrame(); // the replaced texture is destroyed, the empty layer's is kept
+        Assert.True(old == null && M<LayerManager>().t_emptyLayer != null);
         Assert.True(Layer(1).fileName.text == "" && !Layer(1).layerPlane.activeSelf);
         Assert.Equal("(!) Missing source file in layer [1]: " + b, Text("Console"));
         P.LoadProject(Write("bad.json", "{ not json"));
