@@ -288,7 +288,8 @@ public class LayerManager : MonoBehaviour
             float ratio = (float)imageWidth / imageHeight;
 
             if (layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
-            layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = activePdfRenderer.RenderPageToTexture(activePdfDoc.GetPage(pageIndex), maxSize, Mathf.RoundToInt(maxSize / ratio));
+            pdfSettings.transparentBackground = bPdfTransparentBckg;
+            layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = activePdfRenderer.RenderPageToTexture(activePdfDoc.GetPage(pageIndex), imageWidth >= imageHeight ? maxSize : Mathf.RoundToInt(maxSize * ratio), imageWidth >= imageHeight ? Mathf.RoundToInt(maxSize / ratio) : maxSize, null, pdfSettings);
             layers[iActiveLayer].pdfPageIndex = pageIndex;
         }
     }

@@ -72,12 +72,12 @@ public class LayerTests : SceneTest
         Assert.Equal(("2", 1, 100, 71), (input.text, Layers.layers[2].pdfPageIndex, Tex(2).width, Tex(2).height));
         Layers.PdfNextPage(input); // already the last page
         Assert.Equal("2", input.text);
-        Layers.PdfPrevPage(input); // the width is maxSize here, whatever the aspect
-        Assert.Equal(("1", 0, 100, 142), (input.text, Layers.layers[2].pdfPageIndex, Tex(2).width, Tex(2).height));
+        Layers.PdfPrevPage(input); // the longer edge is maxSize, as at import
+        Assert.Equal(("1", 0, 71, 100), (input.text, Layers.layers[2].pdfPageIndex, Tex(2).width, Tex(2).height));
         Layers.PdfPrevPage(input); // already the first page
         Assert.Equal("1", input.text);
         Host.Execute("type Canvas/PdfPageUI/PageInput 3"); // out of range: ignored
-        Assert.Equal((0, 142), (Layers.layers[2].pdfPageIndex, Tex(2).height));
+        Assert.Equal((0, 100), (Layers.layers[2].pdfPageIndex, Tex(2).height));
         var shown = Tex(2); // so is the texture a re-import replaces
         Answer(Dir + "/plan.pdf");
         Click("Layer2", "Import");
