@@ -144,7 +144,7 @@ public class AdminControlPanel : MonoBehaviour
 
             /* ---------- PJLink -------------------------------------------------- */
             case "pjlink":
-                await SendPJLink(config.projectors, config.pjlinkPort, button.command + "\r\n");
+                await SendPJLink(config.projectors, config.pjlinkPort, button.command);
                 return;
 
             /* ---------- Macro = list of commands ------------------------------- */

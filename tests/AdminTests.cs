@@ -77,7 +77,7 @@ public class AdminTests : SceneTest
             RunUntil(() => { lock (got) return got.Count >= before + (b == "Both on" ? 2 : 1); });
         }
         listener.Stop();
-        lock (got) Assert.Equal(new[] { "play\r\n", "%1POWR 1\r\n\r", "play\r\n", "%1POWR 1\r\n\r" }, got);
+        lock (got) Assert.Equal(new[] { "play\r\n", "%1POWR 1\r", "play\r\n", "%1POWR 1\r" }, got);
 
         Host.Execute("click " + Panel + "Write");
         Host.Execute("click " + Panel + "Job");
