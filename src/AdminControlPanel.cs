@@ -39,7 +39,7 @@ public class AdminControlPanel : MonoBehaviour
     // ------------------------------------------------------------------ //
     public void ToggleAdminControlPanel()
     {
-        if (!config.admin.pinLock)
+        if (config == null || !config.admin.pinLock)
         {
             /* simple show / hide */
             adminControlPanelUI.SetActive(!adminControlPanelUI.activeSelf);
