@@ -95,6 +95,7 @@ public class AdminControlPanel : MonoBehaviour
 
         int i = 0; foreach (var def in config.defaultButtons)
         {
+            if (i == defaultButtons.Length) break;
             if (defaultButtons[i] == null) { Debug.LogError("Missing default button slot"); return; }
             defaultButtons[i].GetComponent<Button>().onClick.AddListener(
                 () => ExecuteButton(def));
