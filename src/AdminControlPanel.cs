@@ -221,7 +221,7 @@ public class AdminControlPanel : MonoBehaviour
                 CreateNoWindow = true,
                 UseShellExecute = false
             };
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
         }
         catch (Exception e)
         {
@@ -243,7 +243,7 @@ public class AdminControlPanel : MonoBehaviour
             {
                 UseShellExecute = true
             };
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
         }
         catch (Exception e)
         {
