@@ -309,8 +309,9 @@ public class ProjectManager : MonoBehaviour
                 foreach (var item in collection.projects)
                 {
                     // The first entry with an empty project path ends loading, leaving that slot
-                    // and all later slots as they were set in the scene.
-                    if (item.projectPath == "")
+                    // and all later slots as they were set in the scene; entries past the last slot
+                    // are ignored.
+                    if (item.projectPath == "" || i == demoProjects.Count)
                         return;
                     if (File.Exists(item.thumbnailPath))
                     {
