@@ -408,10 +408,11 @@ public class ProjectManager : MonoBehaviour
     
     public void LoadDemoProject(int i)
     {
-        // A slot without a path does nothing, so empty gallery buttons do nothing.
+        // A slot without a path, or whose project file is missing, does nothing, so empty gallery
+        // buttons do nothing.
         if (demoProjects[i] == null)
             return;
-        if (demoProjects[i].projectPath == null || demoProjects[i].projectPath == "")
+        if (demoProjects[i].projectPath == null || demoProjects[i].projectPath == "" || !File.Exists(demoProjects[i].projectPath))
             return;
         LoadProject(demoProjects[i].projectPath);
         // Called after loading, which closes the gallery when it is open.
