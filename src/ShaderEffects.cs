@@ -48,7 +48,7 @@ public class ShaderEffects : MonoBehaviour
                 break;
         }
         Shader.SetGlobalColor("_Color", selectedColor);
-        Shader.SetGlobalFloat("_ColorizeOn", 1f);
+        if (colorName.ToLower() != "white") Shader.SetGlobalFloat("_ColorizeOn", 1f);
 
         
     }
