@@ -107,6 +107,7 @@ public class ShaderEffects : MonoBehaviour
     {
 
         cadModel = GameObject.Find("CAD");
+        if (cadModel == null) return;
         var textElements = cadModel.GetComponentsInChildren<TextMeshPro>(true);
         if (textElements.Length > 0)
         {
