@@ -107,13 +107,13 @@ public class ToolBarMenu : MonoBehaviour
             return "No displays found";
 
         string result = "";
-        // Each display adds the same current screen size, so two displays at 1920x1080 give
+        // Each display adds its own native resolution, so two displays at 1920x1080 give
         // "1920x1080 | 1920x1080".
         for (int i = 0; i < Display.displays.Length; i++)
         {
             if (i > 0) result += " | ";
 
-            result += $"{Screen.width}x{Screen.height}";
+            result += $"{Display.displays[i].systemWidth}x{Display.displays[i].systemHeight}";
         }
         return result;
     }

@@ -177,7 +177,7 @@ public class ProjectTests : SceneTest
         Planning();
         var toolbar = M<ToolBarMenu>();
         toolbar.ToggleAboutUI();
-        string about = toolbar.aboutInfoText.text, size = Screen.width + "x" + Screen.height;
+        string about = toolbar.aboutInfoText.text, size = "1920x1080"; // each display's own resolution
         Assert.Contains("<b>Version:</b> 1.0.0\n<b>License Status:</b> Not Found", about); // no build date without the exe
         Assert.Contains($"<b>GPU:</b> {SystemInfo.graphicsDeviceName}\n<b>Display:</b> {size} | {size}", about);
 

@@ -52,6 +52,8 @@ namespace UnityEngine
     {
         public static Display[] displays { get; set; } = { new Display() };
         public bool active { get; private set; }
+        public int systemWidth { get; set; } = 1920;
+        public int systemHeight { get; set; } = 1080;
         public void Activate() => active = true;
     }
 
