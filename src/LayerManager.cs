@@ -214,7 +214,7 @@ public class LayerManager : MonoBehaviour
         }
 
         layers[iLayer].fileName.text = Path.GetFileName(path);
-        activePdfDoc = pdfDoc;
+        if (iLayer == iActiveLayer) activePdfDoc = pdfDoc;
         activePdfRenderer = pdfRenderer;
 
         if (!layers[iLayer].layerPlane.activeSelf) ToggleVisibility(iLayer); // turn on visibility
