@@ -39,7 +39,7 @@ public class AdminControlPanel : MonoBehaviour
     // ------------------------------------------------------------------ //
     public void ToggleAdminControlPanel()
     {
-        if (!config.admin.pinLock)
+        if (config == null || !config.admin.pinLock)
         {
             /* simple show / hide */
             adminControlPanelUI.SetActive(!adminControlPanelUI.activeSelf);
@@ -95,6 +95,7 @@ public class AdminControlPanel : MonoBehaviour
 
         int i = 0; foreach (var def in config.defaultButtons)
         {
+            if (i == defaultButtons.Length) break;
             if (defaultButtons[i] == null) { Debug.LogError("Missing default button slot"); return; }
             defaultButtons[i].GetComponent<Button>().onClick.AddListener(
                 () => ExecuteButton(def));
@@ -144,7 +145,7 @@ public class AdminControlPanel : MonoBehaviour
 
             /* ---------- PJLink -------------------------------------------------- */
             case "pjlink":
-                await SendPJLink(config.projectors, config.pjlinkPort, button.command + "\r\n");
+                await SendPJLink(config.projectors, config.pjlinkPort, button.command);
                 return;
 
             /* ---------- Macro = list of commands ------------------------------- */
@@ -220,7 +221,7 @@ public class AdminControlPanel : MonoBehaviour
                 CreateNoWindow = true,
                 UseShellExecute = false
             };
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
         }
         catch (Exception e)
         {
@@ -242,7 +243,7 @@ public class AdminControlPanel : MonoBehaviour
             {
                 UseShellExecute = true
             };
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
         }
         catch (Exception e)
         {

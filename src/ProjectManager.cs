@@ -178,6 +178,7 @@ public class ProjectManager : MonoBehaviour
             // missing, end up empty and hidden instead of keeping the previous project's content.
             layer.filePath = "";
             layer.fileName.text = "";
+            if (layer.layerPlane.GetComponent<Renderer>().material.mainTexture != layerManager.t_emptyLayer) Destroy(layer.layerPlane.GetComponent<Renderer>().material.mainTexture);
             layer.layerPlane.GetComponent<Renderer>().material.mainTexture = layerManager.t_emptyLayer;
             layer.layerPlane.SetActive(false);
             layer.layerPlane.transform.localScale = new Vector3(1, 1, 1);
@@ -308,8 +309,9 @@ public class ProjectManager : MonoBehaviour
                 foreach (var item in collection.projects)
                 {
                     // The first entry with an empty project path ends loading, leaving that slot
-                    // and all later slots as they were set in the scene.
-                    if (item.projectPath == "")
+                    // and all later slots as they were set in the scene; entries past the last slot
+                    // are ignored.
+                    if (item.projectPath == "" || i == demoProjects.Count)
                         return;
                     if (File.Exists(item.thumbnailPath))
                     {
@@ -406,10 +408,11 @@ public class ProjectManager : MonoBehaviour
     
     public void LoadDemoProject(int i)
     {
-        // A slot without a path does nothing, so empty gallery buttons do nothing.
+        // A slot without a path, or whose project file is missing, does nothing, so empty gallery
+        // buttons do nothing.
         if (demoProjects[i] == null)
             return;
-        if (demoProjects[i].projectPath == null || demoProjects[i].projectPath == "")
+        if (demoProjects[i].projectPath == null || demoProjects[i].projectPath == "" || !File.Exists(demoProjects[i].projectPath))
             return;
         LoadProject(demoProjects[i].projectPath);
         // Called after loading, which closes the gallery when it is open.

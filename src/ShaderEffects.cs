@@ -48,7 +48,7 @@ public class ShaderEffects : MonoBehaviour
                 break;
         }
         Shader.SetGlobalColor("_Color", selectedColor);
-        Shader.SetGlobalFloat("_ColorizeOn", 1f);
+        if (colorName.ToLower() != "white") Shader.SetGlobalFloat("_ColorizeOn", 1f);
 
         
     }
@@ -107,6 +107,7 @@ public class ShaderEffects : MonoBehaviour
     {
 
         cadModel = GameObject.Find("CAD");
+        if (cadModel == null) return;
         var textElements = cadModel.GetComponentsInChildren<TextMeshPro>(true);
         if (textElements.Length > 0)
         {

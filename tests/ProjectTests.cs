@@ -57,7 +57,10 @@ public class ProjectTests : SceneTest
 
         // A missing file: layer cleared, reported. Invalid JSON, cancelled dialogs: no change.
         F.Delete(b);
+        var old = Layer(0).layerPlane.GetComponent<Renderer>().material.mainTexture;
         P.LoadProject(project);
+        Engine.RunFrame(); // the replaced texture is destroyed, the empty layer's is kept
+        Assert.True(old == null && M<LayerManager>().t_emptyLayer != null);
         Assert.True(Layer(1).fileName.text == "" && !Layer(1).layerPlane.activeSelf);
         Assert.Equal("(!) Missing source file in layer [1]: " + b, Text("Console"));
         P.LoadProject(Write("bad.json", "{ not json"));
@@ -174,7 +177,7 @@ public class ProjectTests : SceneTest
         Planning();
         var toolbar = M<ToolBarMenu>();
         toolbar.ToggleAboutUI();
-        string about = toolbar.aboutInfoText.text, size = Screen.width + "x" + Screen.height;
+        string about = toolbar.aboutInfoText.text, size = "1920x1080"; // each display's own resolution
         Assert.Contains("<b>Version:</b> 1.0.0\n<b>License Status:</b> Not Found", about); // no build date without the exe
         Assert.Contains($"<b>GPU:</b> {SystemInfo.graphicsDeviceName}\n<b>Display:</b> {size} | {size}", about);
 
