@@ -78,7 +78,7 @@ public class LayerManager : MonoBehaviour
 
             layers[iLayer].layerType = LayerType.Image;
             layers[iLayer].filePath = path;
-            if (layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
+            DestroyLayerTexture(layers[iLayer].layerPlane);
             layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = tex;
 
             float x = projectionCamera.orthographicSize * 0.2f;
@@ -156,7 +156,7 @@ public class LayerManager : MonoBehaviour
         layers[iLayer].layerType = LayerType.CAD;
         layers[iLayer].pdfPageIndex = 0;
         layers[iLayer].filePath = path;
-        if (layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
+        DestroyLayerTexture(layers[iLayer].layerPlane);
         layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = texture;
 
         float x = projectionCamera.orthographicSize * 0.2f;
@@ -204,7 +204,7 @@ public class LayerManager : MonoBehaviour
         layers[iLayer].layerType = LayerType.PDF;
         layers[iLayer].pdfPageIndex = pdfPageIndex;
         layers[iLayer].filePath = path;
-        if (layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
+        DestroyLayerTexture(layers[iLayer].layerPlane);
         layers[iLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = texture;
        
         float x = projectionCamera.orthographicSize * 0.2f;
@@ -219,6 +219,13 @@ public class LayerManager : MonoBehaviour
 
         if (!layers[iLayer].layerPlane.activeSelf) ToggleVisibility(iLayer); // turn on visibility
         SystemMonitor.loadingBox.SetActive(false);
+    }
+
+    /// <summary>Destroys the texture a layer plane shows, unless it is the shared empty-layer texture.</summary>
+    public void DestroyLayerTexture(GameObject layerPlane)
+    {
+        Texture texture = layerPlane.GetComponent<Renderer>().material.mainTexture;
+        if (texture != t_emptyLayer) Destroy(texture);
     }
 
     public void ControlButton(int index)
@@ -287,7 +294,7 @@ public class LayerManager : MonoBehaviour
             int imageHeight = activePdfDoc.GetPageHeight(pageIndex);
             float ratio = (float)imageWidth / imageHeight;
 
-            if (layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture != t_emptyLayer) Destroy(layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture);
+            DestroyLayerTexture(layers[iActiveLayer].layerPlane);
             pdfSettings.transparentBackground = bPdfTransparentBckg;
             layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = activePdfRenderer.RenderPageToTexture(activePdfDoc.GetPage(pageIndex), imageWidth >= imageHeight ? maxSize : Mathf.RoundToInt(maxSize * ratio), imageWidth >= imageHeight ? Mathf.RoundToInt(maxSize / ratio) : maxSize, null, pdfSettings);
             layers[iActiveLayer].pdfPageIndex = pageIndex;

@@ -178,7 +178,7 @@ public class ProjectManager : MonoBehaviour
             // missing, end up empty and hidden instead of keeping the previous project's content.
             layer.filePath = "";
             layer.fileName.text = "";
-            if (layer.layerPlane.GetComponent<Renderer>().material.mainTexture != layerManager.t_emptyLayer) Destroy(layer.layerPlane.GetComponent<Renderer>().material.mainTexture);
+            layerManager.DestroyLayerTexture(layer.layerPlane);
             layer.layerPlane.GetComponent<Renderer>().material.mainTexture = layerManager.t_emptyLayer;
             layer.layerPlane.SetActive(false);
             layer.layerPlane.transform.localScale = new Vector3(1, 1, 1);
