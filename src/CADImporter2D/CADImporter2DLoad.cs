@@ -126,11 +126,10 @@ namespace CADImporter2D
 
         public static void TaskLoadFile(string cadPath, Action<GameObject, ExceptionDispatchInfo> callback = null)
         {
-            SynchronizationContext MainContext = null;
-            MainContext = SynchronizationContext.Current;
+            SynchronizationContext mainContext = SynchronizationContext.Current;
             Task mTask = new Task(() =>
             {
-                MainContext.Post(x =>
+                mainContext.Post(x =>
                 {
                     try { LoadFile(cadPath); }
                     catch (Exception e)

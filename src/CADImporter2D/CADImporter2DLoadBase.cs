@@ -318,9 +318,9 @@ namespace CADImporter2D {
 
         static private GameObject ImportArc(CADArc sender)
         {
-            CADCollection<DPoint> index = sender.DottedSingPoints;
+            CADCollection<DPoint> dottedPoints = sender.DottedSingPoints;
             List<Vector3> tempList = new List<Vector3>();
-            foreach (DPoint p1 in index)
+            foreach (DPoint p1 in dottedPoints)
             {
                 DPoint p = cadParams.matrix.PtXMat(p1);
                 Vector3 v1 = new Vector3((float)p.X, (float)p.Y, (float)p.Z);
@@ -335,9 +335,9 @@ namespace CADImporter2D {
 
         static private GameObject ImportCircle(CADCircle sender)
         {
-            CADCollection<DPoint> index = sender.DottedSingPoints;
+            CADCollection<DPoint> dottedPoints = sender.DottedSingPoints;
             List<Vector3> tempList = new List<Vector3>();
-            foreach (DPoint p1 in index)
+            foreach (DPoint p1 in dottedPoints)
             {
                 DPoint p = cadParams.matrix.PtXMat(p1);
                 Vector3 v1 = new Vector3((float)p.X, (float)p.Y, (float)p.Z);
@@ -360,13 +360,13 @@ namespace CADImporter2D {
                 tmpStartParam = 0;
                 tmpEndParam = 360;
             }
-            float tmpRadians = (float)(sender.Angle * 180 / Math.PI);       //椭圆旋转角度
+            float rotationDegrees = (float)(sender.Angle * 180 / Math.PI);       //椭圆旋转角度
             Vector3 ellipsePosition = new Vector3((float)p1.X, (float)p1.Y, (float)p1.Z);   //椭圆位置
 
             GameObject gameObject = CreateEdges(GetEllipsePosition(ellipsePosition, (float)(sender.Radius), (float)(sender.Radius * sender.Ratio),
-                tmpRadians, tmpStartParam, tmpEndParam), MeshTopology.LineStrip);
+                rotationDegrees, tmpStartParam, tmpEndParam), MeshTopology.LineStrip);
             gameObject.transform.localPosition = ellipsePosition;
-            gameObject.transform.localEulerAngles = new Vector3(0, 0, tmpRadians);
+            gameObject.transform.localEulerAngles = new Vector3(0, 0, rotationDegrees);
             gameObject.name = "Ellipse";
             SetEntitiesColor(sender, gameObject);
             SetEntitiesLayer (sender.Layer, gameObject);
@@ -441,17 +441,16 @@ namespace CADImporter2D {
                     }
                 }
             }
-            GameObject actulGameObject = new GameObject();
-            actulGameObject.name = "CurvePolygon";
+            GameObject polygonGameObject = new GameObject();
+            polygonGameObject.name = "CurvePolygon";
             if(coordinatesList.Count > 0)
             {
                 for (int i = 0; i < coordinatesList.Count; i++)
                 {
                     if (!coordinatesList[i].isHoles)
                     {
-                        List<double> items = new List<double>();
+                        List<double> items = coordinatesList[i].items;
                         List<int> holeIndices = new List<int>();
-                        items = coordinatesList[i].items;
                         if (coordinatesList[i].haveHoles)
                         {
                             for (int j = 0; j < coordinatesList[i].holesIndex.Count; j++)
@@ -463,15 +462,15 @@ namespace CADImporter2D {
                         GameObject temp = CreatePoly(items, holeIndices);
                         temp.name = "CurvePolygon";
                         SetEntitiesColor(sender, temp);
-                        temp.transform.SetParent(actulGameObject.transform);
+                        temp.transform.SetParent(polygonGameObject.transform);
                     }
                 }
             }
-            CombineMesh(actulGameObject);
-            Vector3 local = actulGameObject.transform.localScale;
-            actulGameObject.transform.localScale = new Vector3(local.x, local.y, -local.z);
-            SetEntitiesLayer(sender.Layer, actulGameObject);
-            return actulGameObject;
+            CombineMesh(polygonGameObject);
+            Vector3 local = polygonGameObject.transform.localScale;
+            polygonGameObject.transform.localScale = new Vector3(local.x, local.y, -local.z);
+            SetEntitiesLayer(sender.Layer, polygonGameObject);
+            return polygonGameObject;
         }
 
         [System.Serializable]
@@ -539,13 +538,13 @@ namespace CADImporter2D {
      		rootFilter.mesh = new Mesh();
             root.transform.GetComponent<MeshFilter> ().mesh.CombineMeshes (combine, true);
             root.transform.gameObject.SetActive (true);
-            MeshRenderer rootResurrect = root.transform.GetComponent<MeshRenderer> ();
+            MeshRenderer rootRenderer = root.transform.GetComponent<MeshRenderer> ();
 
-     		if (rootResurrect == null)
+     		if (rootRenderer == null)
      		{
-     			rootResurrect = root.gameObject.AddComponent<MeshRenderer> ();
+     			rootRenderer = root.gameObject.AddComponent<MeshRenderer> ();
             }
-            rootResurrect.sharedMaterial = material [0];
+            rootRenderer.sharedMaterial = material [0];
 
             for (int i = root.transform.childCount - 1; i >= 0; --i){
                 GameObject.DestroyImmediate (root.transform.GetChild (i).gameObject);
@@ -795,9 +794,9 @@ namespace CADImporter2D {
             }
             for (float theta = startAngle; theta <= endAngle; theta += 1)
             {
-                float angle = theta * 3.1415927f / 180f;
-                float x = majorAxis * 1 * Mathf.Cos(angle);
-                float y = minorAxis * 1 * Mathf.Sin(angle);
+                float angle = theta * Mathf.PI / 180f;
+                float x = majorAxis * Mathf.Cos(angle);
+                float y = minorAxis * Mathf.Sin(angle);
                 verts.Add(new Vector3(x, y, 0));
             }
             return verts;
