@@ -56,7 +56,7 @@ public class DataFileControl : MonoBehaviour
     public void deleteData()
     {
         Destroy(GameObject.Find(filename));
-        GetComponent<Image>().color = new Color32(48, 48, 48, 255); ;
+        GetComponent<Image>().color = new Color32(48, 48, 48, 255);
         DeleteButton.interactable = false;
         ColorButton.interactable = false;
         ShowButton.interactable = true;

@@ -42,15 +42,15 @@ public class QRcode : MonoBehaviour
     void Update()
     {
         DebugText.text = "position (x,y,z) = " + transform.localPosition.ToString();
-        // i starts at 1, so the first code is regenerated on the 100th frame; resetting i to 0 and
-        // then incrementing keeps 100 frames between later codes.
-        if (i % 100 == 0)
+        // frameCounter starts at 1, so the first code is regenerated on the 100th frame; resetting
+        // it to 0 and then incrementing keeps 100 frames between later codes.
+        if (frameCounter % 100 == 0)
         {
-            i = 0;
+            frameCounter = 0;
             Destroy(QR.texture);
             QR.texture = generateQR(transform.localPosition.ToString());
         }
-        i++;
+        frameCounter++;
     }
-    private int i = 1;
+    private int frameCounter = 1;
 }
