@@ -125,7 +125,7 @@ public class AdminControlPanel : MonoBehaviour
     }
 
     /* ---------------------------------------------------------- *
-         *  2. Run the corresponding action
+         *  Run the corresponding action
          * ---------------------------------------------------------- */
     async Task ExecuteButton(AdminButtons button)
     {
@@ -161,7 +161,7 @@ public class AdminControlPanel : MonoBehaviour
                 return;
 
             default:
-                SystemMonitor.consoleLog.text = " (!) Admin Panel: Unknown button type: " + button.type; ;
+                SystemMonitor.consoleLog.text = " (!) Admin Panel: Unknown button type: " + button.type;
                 return;
         }
     }

@@ -10,7 +10,7 @@ public class AutoScaler : MonoBehaviour
     public Dropdown unitDropdown;
 
     LayerManager layerManager;       // for accessing the layers
-    Texture2D activateTexture;          // the image from the imported layer image
+    Texture2D layerTexture;             // the image from the imported layer image
     Vector2 previewSize;                // preview size in the scene, the base of each activation's size
     Vector2[] points = new Vector2[3];  // ratios of each point on the image (0,0) top left (1,1) bottom right
     int pointIndex = 1;
@@ -229,11 +229,11 @@ public class AutoScaler : MonoBehaviour
         }
 
         // Get texture from active layer
-        activateTexture = (Texture2D)layerManager.layers[layerManager.iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture;
+        layerTexture = (Texture2D)layerManager.layers[layerManager.iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture;
 
         // Preview texture
         RectTransform autoScalerCanvas = previewImage.GetComponent<RectTransform>();
-        float aspectRatio = (float)activateTexture.width / activateTexture.height;
+        float aspectRatio = (float)layerTexture.width / layerTexture.height;
 
         if (aspectRatio >= 1) // Landscape or square
         {
@@ -245,7 +245,7 @@ public class AutoScaler : MonoBehaviour
         }
 
         if (previewImage.sprite != null) Destroy(previewImage.sprite); // the last activation's sprite
-        previewImage.sprite = Sprite.Create(activateTexture, new Rect(0, 0, activateTexture.width, activateTexture.height), new Vector2(0.5f, 0.5f));
+        previewImage.sprite = Sprite.Create(layerTexture, new Rect(0, 0, layerTexture.width, layerTexture.height), new Vector2(0.5f, 0.5f));
 
         // Activate UI
         blackoutPanel.SetActive(true);
@@ -269,10 +269,9 @@ public class AutoScaler : MonoBehaviour
         }
 
         // 1. Pixel distance between 2 points
-        float pixelDistance;
-        float deltaX = Mathf.Abs((points[2].x - points[1].x) * activateTexture.width);
-        float deltaY = Mathf.Abs((points[2].y - points[1].y) * activateTexture.height);
-        pixelDistance = Mathf.Sqrt(deltaX * deltaX + deltaY * deltaY);
+        float deltaX = Mathf.Abs((points[2].x - points[1].x) * layerTexture.width);
+        float deltaY = Mathf.Abs((points[2].y - points[1].y) * layerTexture.height);
+        float pixelDistance = Mathf.Sqrt(deltaX * deltaX + deltaY * deltaY);
 
         // 2. Real-world distance
         if (!float.TryParse(measurement.text, out measurementMeters)) // receive the string from the inputfield
@@ -290,7 +289,7 @@ public class AutoScaler : MonoBehaviour
         float scaleFactor = measurementMeters / pixelDistance; // units per pixel
 
         // 4. Apply scale to object
-        layerManager.layers[layerManager.iActiveLayer].layerPlane.transform.localScale = new Vector3(activateTexture.width * scaleFactor / 10, 1f, activateTexture.height * scaleFactor / 10);
+        layerManager.layers[layerManager.iActiveLayer].layerPlane.transform.localScale = new Vector3(layerTexture.width * scaleFactor / 10, 1f, layerTexture.height * scaleFactor / 10);
 
         ResetAutoScalerMarkers();
     }

@@ -121,7 +121,7 @@ public class RoomConfiguration : MonoBehaviour
 
         // Rotate background render if needed
         if (config.projectionOrientation != 0)
-            projectionCamera.transform.rotation = Quaternion.Euler(90, (float)config.projectionOrientation, 90);
+            projectionCamera.transform.rotation = Quaternion.Euler(90, config.projectionOrientation, 90);
 
         // UI camera orthoSize
         InterfaceSettings interfaceSettings = GetComponent<InterfaceSettings>();

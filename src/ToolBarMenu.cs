@@ -42,8 +42,7 @@ public class ToolBarMenu : MonoBehaviour
     {
         if (aboutInfoText == null) return;
 
-        string info = GetAppInformation();
-        aboutInfoText.text = info;
+        aboutInfoText.text = GetAppInformation();
     }
 
     private string GetAppInformation()
