@@ -1,4 +1,4 @@
-// Job 25: the admin control panel (config, PIN, default and custom buttons, device commands).
+// The admin control panel (config, PIN, default and custom buttons, device commands).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Jobs 6, 7, 26, 38, 39, 40: DXF plans as PDF pages, CAD drawings as line objects, shader effects,
+// DXF plans as PDF pages, CAD drawings as line objects, shader effects,
 // the CAD importer's calls and example scene, a PNG opened into a RawImage. The DXF is made here.
 using System.IO;
 using System.Linq;

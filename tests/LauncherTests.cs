@@ -1,4 +1,4 @@
-// Jobs 1 to 3: the licence check, mode selection and the license generator.
+// The licence check, mode selection and the license generator.
 using System.IO;
 using System.Text;
 using Example;

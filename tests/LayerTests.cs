@@ -1,4 +1,4 @@
-// Jobs 4, 5, 8 to 13: the planning scene's layers (import, PDF pages, select, opacity, visibility,
+// The planning scene's layers (import, PDF pages, select, opacity, visibility,
 // colour effects, file watcher, grouping).
 using System.Diagnostics;
 using System.IO;

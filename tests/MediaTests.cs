@@ -1,4 +1,4 @@
-// Jobs 28 to 30: the media manager, the playlist and the floor text of the Media scene.
+// The media manager, the playlist and the floor text of the Media scene.
 using System.IO;
 using Example;
 using TMPro;

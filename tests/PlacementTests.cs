@@ -1,4 +1,4 @@
-// Jobs 14 to 16, 19, 21, 27: placing the plan, auto scaler, interface view, cameras.
+// Placing the plan, auto scaler, interface view, cameras.
 using System.IO;
 using Example;
 using UnityEngine;

@@ -1,4 +1,5 @@
-// Jobs 17, 18, 20, 22 to 24; Main is the program the "-startup" test starts.
+// Projects, the demo gallery, settings, room configuration, system monitor and toolbar; Main is
+// the program the "-startup" test starts.
 using System;
 using System.Diagnostics;
 using System.IO;

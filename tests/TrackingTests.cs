@@ -1,4 +1,4 @@
-// Jobs 31 to 37: the tracking scene's export, shown data, comparison, object and model part
+// The tracking scene's export, shown data, comparison, object and model part
 // selection, tracker origin and position QR code.
 using System;
 using System.Linq;
