@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -35,7 +36,7 @@ public class DataFileControl : MonoBehaviour
         spawnedList.tag = "ShownData";
         objMat = new Material(Shader.Find("Standard"));
         // DOT
-        foreach (Export.objData jsonDataObject in System.Linq.Enumerable.Take(jsonData, i))
+        foreach (Export.objData jsonDataObject in jsonData.Take(i))
         {
             GameObject targetDot = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             // DOT SETTINGS

@@ -7,6 +7,7 @@
  * Binding reparents the part under a tracker object and remembers the old parent so it can be
  * unbound.
  */
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -22,7 +23,7 @@ public class SelectModel : MonoBehaviour
     public Image trackerStatusImage;
     public Text trackerTextID;
     public Text bindButtonText;
-    private System.Collections.Generic.Dictionary<Transform, Transform> parentBackup = new System.Collections.Generic.Dictionary<Transform, Transform>();
+    private Dictionary<Transform, Transform> parentBackup = new Dictionary<Transform, Transform>();
     private bool bBinded;
 
     
