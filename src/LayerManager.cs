@@ -131,25 +131,7 @@ public class LayerManager : MonoBehaviour
         if (!pdfDoc.IsValid) yield break;
 
         PDFRenderer pdfRenderer = new PDFRenderer();
-        int imageWidth = pdfDoc.GetPageWidth(0);
-        int imageHeight = pdfDoc.GetPageHeight(0);
-
-        // Keep aspect ratio Uniform-To-Fill with max edge of: maxSize
-        float ratio = (float)imageWidth / imageHeight;
-        int width, height;
-        if (imageWidth >= imageHeight)
-        {
-            width = maxSize;
-            height = Mathf.RoundToInt(maxSize / ratio);
-        }
-        else
-        {
-            height = maxSize;
-            width = Mathf.RoundToInt(maxSize * ratio);
-        }
-
-        pdfSettings.transparentBackground = bPdfTransparentBckg;
-        Texture2D texture = pdfRenderer.RenderPageToTexture(pdfDoc.GetPage(0), width, height, null, pdfSettings);
+        Texture2D texture = RenderPdfPage(pdfRenderer, pdfDoc, 0);
 
         pdfDoc.GetPageSize(0);
 
@@ -181,25 +163,7 @@ public class LayerManager : MonoBehaviour
         }
 
         PDFRenderer pdfRenderer = new PDFRenderer();
-        int imageWidth = pdfDoc.GetPageWidth(pdfPageIndex);
-        int imageHeight = pdfDoc.GetPageHeight(pdfPageIndex);
-
-        // Keep aspect ratio Uniform-To-Fill with max edge of: maxSize
-        float ratio = (float)imageWidth / imageHeight;
-        int width, height;
-        if (imageWidth >= imageHeight)
-        {
-            width = maxSize;
-            height = Mathf.RoundToInt(maxSize / ratio);
-        }
-        else
-        {
-            height = maxSize;
-            width = Mathf.RoundToInt(maxSize * ratio);
-        }
-
-        pdfSettings.transparentBackground = bPdfTransparentBckg;
-        Texture2D texture = pdfRenderer.RenderPageToTexture(pdfDoc.GetPage(pdfPageIndex), width, height, null, pdfSettings);
+        Texture2D texture = RenderPdfPage(pdfRenderer, pdfDoc, pdfPageIndex);
 
         layers[iLayer].layerType = LayerType.PDF;
         layers[iLayer].pdfPageIndex = pdfPageIndex;
@@ -219,6 +183,30 @@ public class LayerManager : MonoBehaviour
 
         if (!layers[iLayer].layerPlane.activeSelf) ToggleVisibility(iLayer); // turn on visibility
         SystemMonitor.loadingBox.SetActive(false);
+    }
+
+    /// <summary>Renders a PDF page with its longer edge at maxSize, on a transparent background when that setting is on.</summary>
+    private Texture2D RenderPdfPage(PDFRenderer pdfRenderer, PDFDocument pdfDoc, int pageIndex)
+    {
+        int imageWidth = pdfDoc.GetPageWidth(pageIndex);
+        int imageHeight = pdfDoc.GetPageHeight(pageIndex);
+
+        // Keep aspect ratio Uniform-To-Fill with max edge of: maxSize
+        float ratio = (float)imageWidth / imageHeight;
+        int width, height;
+        if (imageWidth >= imageHeight)
+        {
+            width = maxSize;
+            height = Mathf.RoundToInt(maxSize / ratio);
+        }
+        else
+        {
+            height = maxSize;
+            width = Mathf.RoundToInt(maxSize * ratio);
+        }
+
+        pdfSettings.transparentBackground = bPdfTransparentBckg;
+        return pdfRenderer.RenderPageToTexture(pdfDoc.GetPage(pageIndex), width, height, null, pdfSettings);
     }
 
     /// <summary>Destroys the texture a layer plane shows, unless it is the shared empty-layer texture.</summary>
@@ -290,13 +278,8 @@ public class LayerManager : MonoBehaviour
                 return; // invalid page number
             pageIndex -= 1;
 
-            int imageWidth = activePdfDoc.GetPageWidth(pageIndex);
-            int imageHeight = activePdfDoc.GetPageHeight(pageIndex);
-            float ratio = (float)imageWidth / imageHeight;
-
             DestroyLayerTexture(layers[iActiveLayer].layerPlane);
-            pdfSettings.transparentBackground = bPdfTransparentBckg;
-            layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = activePdfRenderer.RenderPageToTexture(activePdfDoc.GetPage(pageIndex), imageWidth >= imageHeight ? maxSize : Mathf.RoundToInt(maxSize * ratio), imageWidth >= imageHeight ? Mathf.RoundToInt(maxSize / ratio) : maxSize, null, pdfSettings);
+            layers[iActiveLayer].layerPlane.GetComponent<Renderer>().material.mainTexture = RenderPdfPage(activePdfRenderer, activePdfDoc, pageIndex);
             layers[iActiveLayer].pdfPageIndex = pageIndex;
         }
     }
