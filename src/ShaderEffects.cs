@@ -26,6 +26,7 @@ public class ShaderEffects : MonoBehaviour
     public void ToggleColorize(string colorName)
     {
         Color selectedColor = Color.white;
+        Shader.SetGlobalFloat("_ColorizeOn", 1f);
         // Matching ignores case; "blue" maps to cyan and "pink" to magenta, and any other name
         // keeps white.
         switch (colorName.ToLower())
@@ -48,7 +49,6 @@ public class ShaderEffects : MonoBehaviour
                 break;
         }
         Shader.SetGlobalColor("_Color", selectedColor);
-        if (colorName.ToLower() != "white") Shader.SetGlobalFloat("_ColorizeOn", 1f);
 
         
     }
